@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SolneVo{
+	public class AudioClipContainer : MonoBehaviour {
+
+		public AudioClip clip;
+		public float time;
+	}
+}
