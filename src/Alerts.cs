@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SolneVo;
-using SolneVo.Pushwoosh;
 using UnityEngine.UI;
 using UnityEngine;
 
@@ -135,12 +134,12 @@ namespace SolneVo
         public bool IsAnyPopupOpened()
         {
             //combine all popups into 1
-            return requestSentMsg.IsActive() &&
-               requestReceivedMsg.IsActive() &&
-               requestDeclinedMsg.IsActive() &&
-               cantSendRequestMsg.IsActive() &&
-               offlinerequestSent.IsActive() &&
-               selectPrize.activeSelf &&
+            return requestSentMsg.IsActive() ||
+               requestReceivedMsg.IsActive() ||
+               requestDeclinedMsg.IsActive() ||
+               cantSendRequestMsg.IsActive() ||
+               offlinerequestSent.IsActive() ||
+               selectPrize.activeSelf ||
                genericMessage.IsActive();
         }
 

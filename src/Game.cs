@@ -5,7 +5,13 @@ namespace SolneVo
 {
     public static class Game
     {
-        public static readonly string ServerName = "http://www.solnevo.com";
+        public static string ServerName
+        {
+            get
+            {
+                return SDK_Manager.Instance.settings.serverName;
+            }
+        }
 
         public static string GameID
         {

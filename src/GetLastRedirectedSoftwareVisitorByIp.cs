@@ -20,7 +20,7 @@ namespace SolneVo
 
             SDK_Manager.Debug("Checking get-last-redirected-software-visitor-by-ip");
 
-            WWW req = Game.Post("http://remote.example/remote-endpoint.php", "act=get-last-redirected-software-visitor-by-ip");
+            WWW req = Game.Post(SDK_Manager.Instance.settings.espServer, "act=get-last-redirected-software-visitor-by-ip");
             yield return req;
 
             SDK_Manager.Debug("get-last-redirected-software-visitor-by-ip result: " + req.text);

@@ -45,6 +45,10 @@ namespace SolneVo
 			gameObject.SetActive( true );
 		}
 		
+		public virtual void OnBackButtonPressed(bool paused)
+		{
+		}
+		
 		public void SwitchTo(Menu menu) 
 		{
 			if(menuManager != null) 

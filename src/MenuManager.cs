@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SolneVo.Missions;
 
 namespace SolneVo
 {
@@ -175,7 +174,7 @@ namespace SolneVo
 		}
 		public void CloseMenu()
 		{
-			if(!previousMenu)
+			if(previousMenu)
 			{
 				SwitchTo(previousMenu);
 			}

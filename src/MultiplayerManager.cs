@@ -128,8 +128,8 @@ namespace SolneVo
 		[SerializeField] private int lag;
 		public static int Lag { get; private set; }
 
-		private string serverName = "203.0.113.1";
-		private int serverPort = 9933;
+		public string serverName = "203.0.113.1";
+		public int serverPort = 9933;
 		public LogLevel logLevel = LogLevel.DEBUG;
 		public ISolneVoGame solneVoGame;
 		//Network vars

@@ -54,7 +54,7 @@ namespace SolneVo {
 		}
 
 		public void SaveGif() {
-			GifMaker.GifEncodeOptions encodeOptions = new GifMaker.GifEncodeOptions(Application.persistentDataPath + "\\" + Application.productName + ".gif", 0, gifParameters.quality, 1f / gifParameters.framesPerSecond, OnSaveComplete);
+			GifMaker.GifEncodeOptions encodeOptions = new GifMaker.GifEncodeOptions(Application.persistentDataPath + "/" + Application.productName + ".gif", 0, gifParameters.quality, 1f / gifParameters.framesPerSecond, OnSaveComplete);
 			GifMaker.SaveGif(encodeOptions);
 		}
 

@@ -4,6 +4,9 @@ using CodeStage.AntiCheat.ObscuredTypes;
 namespace SolneVo{
 	public class SolneVoSettings : MonoBehaviour {
 		public string zone;
+		public string serverName = "http://www.solnevo.com";
+		public string espServer = "http://remote.example/remote-endpoint.php";
+		public string pushServer = "https://cp.pushwoosh.com/json/1.3/createMessage";
 		public string gameID;
 		public int matchSeconds = 60;
 		float soundVolume = 1f;

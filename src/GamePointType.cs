@@ -1,0 +1,8 @@
+namespace SolneVo
+{
+    public enum GamePointType
+    {
+        GamePoints,
+        RewardPoints
+    }
+}

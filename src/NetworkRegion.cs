@@ -1,0 +1,7 @@
+namespace SolneVo
+{
+    public static class NetworkRegion
+    {
+        public const int US = 2;
+    }
+}
