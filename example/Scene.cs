@@ -57,7 +57,7 @@ namespace SolneVo.Example
             Add("background", canvas);
             Add("guiCamera", null, typeof(Camera), typeof(AudioListener));
             Add("music", null, typeof(AudioSource));
-            Add("loading", canvas, typeof(Image));
+            Add("loading", canvas, typeof(Image), typeof(AnimatedSprite));
             MenuManager menuManager = (MenuManager)Add("MenuManager", null, typeof(MenuManager)).GetComponent(typeof(MenuManager));
             Type[] menus = { typeof(Menu), typeof(LobbyMenu), typeof(DemoGame), typeof(PlacedMenu), typeof(Menu), typeof(LoginMenu),
                 typeof(FriendsMenu), typeof(Menu), typeof(RankingsMenu), typeof(ExtendedMenu), typeof(NotificationsMenu_CD), typeof(Menu), typeof(RegisterMenu) };
@@ -108,6 +108,9 @@ namespace SolneVo.Example
             gif.gifWidth = 160;
             gif.gifHeight = 90;
             gif.quality = 1;
+            AnimatedSprite spinner = named["loading"].GetComponent<AnimatedSprite>();
+            spinner.rotate = true;
+            spinner.rotationSpeed = 180;
             named["friends"].transform.Find("dropMenu").GetComponent<Text>().text = "PUBLIC DISPLAY NAME";
 
             // The scene loads: MenuManager wakes first (Script Execution Order), then the rest

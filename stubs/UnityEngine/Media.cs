@@ -87,6 +87,7 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
+            isPlaying |= clip != null;
         }
     }
 }
