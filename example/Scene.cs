@@ -217,7 +217,8 @@ namespace SolneVo.Example
             if (type.IsArray)
             {
                 Type element = type.GetElementType();
-                int count = element == typeof(Camera) ? 0 : element == typeof(Sprite) ? 4 : 3;
+                // FriendsMenu's search asks the server for 8 players a page: its scene has 8 rows
+                int count = element == typeof(Camera) ? 0 : element == typeof(Sprite) ? 4 : name == "friends" ? 8 : 3;
                 Array array = Array.CreateInstance(element, count);
                 for (int i = 0; i < count; i++)
                 {

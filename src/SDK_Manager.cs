@@ -258,9 +258,12 @@ namespace SolneVo
         {
             loading.SetActive(false);
             Alerts.GenericMessage(error);
-            if (!isLoggedIn && error != "Connection error")
+            if (!isLoggedIn)
             {
-                ObscuredPrefs.DeleteKey("SessionID");
+                if (error != "Connection error")
+                {
+                    ObscuredPrefs.DeleteKey("SessionID");
+                }
                 MenuManager.Instance.SwitchTo(MenuManager.Instance.login);
             }
         }
