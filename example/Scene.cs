@@ -112,6 +112,9 @@ namespace SolneVo.Example
             spinner.rotate = true;
             spinner.rotationSpeed = 180;
             named["friends"].transform.Find("dropMenu").GetComponent<Text>().text = "PUBLIC DISPLAY NAME";
+            // What only the money region (2) shows: the bottom bar's match points and cash
+            BottomBarScript bar = named["bottomBar"].GetComponent<BottomBarScript>();
+            named["Alerts"].GetComponent<Alerts>().region2Objects = new[] { bar.matchPoints.gameObject, bar.cash.gameObject };
 
             // The scene loads: MenuManager wakes first (Script Execution Order), then the rest
             named["MenuManager"].SetActive(true);

@@ -76,24 +76,35 @@ namespace SolneVo
 
         public void Logout ()
         {
-            SDK_Manager.Instance.GetComponent<Logout>().Execute(null);
+            string sid = SDK_Manager.Instance.sessionID;
+            System.Action endSession = delegate
+            {
+                if (SDK_Manager.Instance.sessionID == sid)
+                {
+                    SDK_Manager.Instance.GetComponent<Logout>().Execute(null);
+                    SDK_Manager.Instance.sessionID = string.Empty;
+                }
+            };
+            if (SDK_Manager.Instance.settings.pushNotificationsEnabled)
+            {
+                // the device is unset while the session still holds; the session ends after that
+                SDK_Manager.Instance.GetComponent<UnsetPushwooshHwid>().Execute(delegate { endSession(); });
+            }
+            else
+            {
+                endSession();
+            }
 
             ObscuredPrefs.DeleteKey("SessionID");
             ObscuredPrefs.DeleteKey("referrer");
 
             SDK_Manager.Instance.isLoggedIn = false;
-            SDK_Manager.Instance.sessionID = string.Empty;
 
             MultiplayerManager.Instance.DisconnectSmartFox(false);
             TopBarScript.Instance.gameObject.SetActive(false);
             BottomBarScript.Instance.gameObject.SetActive(false);
 
             SDK_Manager.Instance.BranchLogout();
-
-            if (SDK_Manager.Instance.settings.pushNotificationsEnabled)
-            {
-                SDK_Manager.Instance.GetComponent<UnsetPushwooshHwid>().Execute(null);
-            }
 
             MenuManager.Instance.SwitchTo(MenuManager.Instance.login);
         }
