@@ -54,7 +54,7 @@ namespace SolneVo.Example
         void Load(SceneOptions options)
         {
             GameObject canvas = Add("Canvas", null);
-            Add("background", canvas);
+            Add("background", canvas, typeof(Image));
             Add("guiCamera", null, typeof(Camera), typeof(AudioListener));
             Add("music", null, typeof(AudioSource));
             Add("loading", canvas, typeof(Image), typeof(AnimatedSprite));
@@ -250,7 +250,8 @@ namespace SolneVo.Example
                 return own.gameObject;
             }
             GameObject go;
-            if (named.TryGetValue(name, out go) && (type == null || go.GetComponent(type) != null))
+            // a GameObject field is a panel, never one of the menus
+            if (named.TryGetValue(name, out go) && (type == null ? go.GetComponent<Menu>() == null : go.GetComponent(type) != null))
             {
                 return go;
             }
