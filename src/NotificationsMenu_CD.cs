@@ -179,11 +179,13 @@ namespace SolneVo
 
 
 
-            if (challengeRequests.Count > 0)
+            parentChallengeRequests.SetActive(challengeRequests.Count > 0);
+            for (int i = 0; i < mainChallengeRequests.Length; i++)
             {
-                parentChallengeRequests.SetActive(true);
-                for (int i = 0; i < mainChallengeRequests.Length && i < challengeRequests.Count; i++)
+                if (i < challengeRequests.Count)
                     mainChallengeRequests[i].Set(challengeRequests[i]);
+                else
+                    mainChallengeRequests[i].gameObject.SetActive(false);
             }
 
             UpdateNotificationsCount();

@@ -110,6 +110,7 @@ namespace SolneVoServer
         public int WinnerMid;
         public long Created;
         public long Completed;
+        public bool RejectionShown;
     }
 
     public class HistoryEntry

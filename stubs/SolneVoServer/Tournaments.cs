@@ -547,13 +547,19 @@ namespace SolneVoServer
         JsonNode ChallengeRequests(Call c)
         {
             IEnumerable<ChallengeRequestRecord> newestFirst = State.ChallengeRequests.OrderByDescending(r => r.Created).ThenByDescending(r => r.Id);
-            return new JsonObject
+            JsonObject answer = new JsonObject
             {
                 ["incoming"] = new JsonArray(newestFirst.Where(r => r.CompetitorMid == c.Me.Mid && (r.Status == 1 || r.Status == 2))
                     .Select(r => (JsonNode)ChallengeRequestJson(r)).ToArray()),
-                ["outgoing"] = new JsonArray(newestFirst.Where(r => r.SenderMid == c.Me.Mid && r.Status != 4)
+                ["outgoing"] = new JsonArray(newestFirst.Where(r => r.SenderMid == c.Me.Mid && r.Status != 4 && !(r.Status == 3 && r.RejectionShown))
                     .Select(r => (JsonNode)ChallengeRequestJson(r)).ToArray())
             };
+            // the sender hears of a rejection once: the SDK keeps rejected requests in its list
+            foreach (ChallengeRequestRecord r in State.ChallengeRequests.Where(r => r.SenderMid == c.Me.Mid && r.Status == 3))
+            {
+                r.RejectionShown = true;
+            }
+            return answer;
         }
 
         ChallengeRequestRecord FindChallengeRequest(Call c)
