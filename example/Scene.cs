@@ -210,7 +210,8 @@ namespace SolneVo.Example
             }
             if (type == typeof(GameObject))
             {
-                return Find(name, null, owner) ?? Child(name, owner);
+                // a button's object holds a Button
+                return Find(name, null, owner) ?? (name.EndsWith("Button") ? Child(name, owner, typeof(Button)) : Child(name, owner));
             }
             if (typeof(Component).IsAssignableFrom(type))
             {

@@ -134,7 +134,7 @@ namespace SolneVo{
 			NotificationsMenu_CD.Instance.RemoveChallengeRequest (this);
 		}
 		public void CancelChallenge(){
-			SDK_Manager.Instance.GetComponent<ChallengeTournamentReject> ().Execute(challengeRequest.id.ToString(), (string a, bool b)=>{});
+			SDK_Manager.Instance.GetComponent<ChallengeTournamentReject> ().Execute(challengeRequest.id.ToString(), (string a, bool b)=>{ BottomBarScript.Instance.ResetPointsFromAPI (); });
 			BottomBarScript.Instance.ResetPoints ();
 			MultiplayerManager.Instance.TellPlayerToLoadOfflineRequests (challengeRequest.competitorMid.ToString());
 			NotificationsMenu_CD.Instance.RemoveChallengeRequest (this);

@@ -41,6 +41,7 @@ namespace SolneVo.Tests
                 h.Do("press Alerts QuitMatch");
             }
             Assert.True(h.Until(() => PlacedMenu.Instance.isActiveAndEnabled), h.Player.Screen());
+            h.Wait(0.3f);
         }
 
         [Fact]
