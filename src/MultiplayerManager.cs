@@ -1735,6 +1735,10 @@ namespace SolneVo
 		private void OnUserVariableUpdate( BaseEvent evt )
 		{
 			SFSUser usr = (SFSUser)evt.Params["user"];
+			if (!((List<string>)evt.Params["changedVars"]).Contains("type"))
+			{
+				return;
+			}
 
 			//update score
 			if(usr == smartFox.MySelf)
