@@ -22,16 +22,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredString(string value) => value == null ? null : new ObscuredString(value);
 
         public static implicit operator string(ObscuredString value) => value?.value;
-
-        public override string ToString() => value;
-
-        public override bool Equals(object obj) => (obj is ObscuredString || obj is string) && value == obj.ToString();
-
-        public override int GetHashCode() => value.GetHashCode();
-
-        public static bool operator ==(ObscuredString a, ObscuredString b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
-
-        public static bool operator !=(ObscuredString a, ObscuredString b) => !(a == b);
     }
 
     public static class ObscuredPrefs
@@ -83,8 +73,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         }
 
         public static void SetInt(string key, int value) => Change(key, (long)value);
-
-        public static int GetInt(string key) => GetInt(key, 0);
 
         public static int GetInt(string key, int defaultValue) => Get(key) is long value ? (int)value : defaultValue;
 

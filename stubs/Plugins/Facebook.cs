@@ -23,10 +23,6 @@ namespace Facebook.Unity
 
     public interface IShareResult
     {
-        string Error { get; }
-        bool Cancelled { get; }
-        string RawResult { get; }
-        string PostId { get; }
     }
 
     public class AccessToken
@@ -50,7 +46,6 @@ namespace Facebook.Unity
         public bool Cancelled { get; set; }
         public string RawResult { get; set; }
         public AccessToken AccessToken { get; set; }
-        public string PostId { get; set; }
     }
 
     public static class FB
@@ -90,7 +85,7 @@ namespace Facebook.Unity
         {
             string postId = (IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : "0") + "_" + RandomNumberGenerator.GetInt32(int.MaxValue);
             Dictionary<string, object> raw = new Dictionary<string, object> { { "postId", postId }, { "callback_id", "2" } };
-            callback?.Invoke(new Result { RawResult = Json.Serialize(raw), PostId = postId });
+            callback?.Invoke(new Result { RawResult = Json.Serialize(raw) });
         }
     }
 }

@@ -9,11 +9,9 @@ namespace Sfs2X.Core
     {
         public BaseEvent(string type, IDictionary<string, object> args)
         {
-            Type = type;
             Params = args;
         }
 
-        public string Type { get; }
         public IDictionary<string, object> Params { get; }
     }
 

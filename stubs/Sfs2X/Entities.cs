@@ -8,7 +8,6 @@ namespace Sfs2X.Entities
     {
         int Id { get; }
         string Name { get; }
-        bool IsItMe { get; }
         UserVariable GetVariable(string name);
         bool ContainsVariable(string name);
     }
@@ -16,7 +15,6 @@ namespace Sfs2X.Entities
     public class SFSUser : User
     {
         internal readonly Dictionary<string, UserVariable> vars = new Dictionary<string, UserVariable>();
-        internal bool isItMe;
 
         internal SFSUser(int id, string name)
         {
@@ -26,7 +24,6 @@ namespace Sfs2X.Entities
 
         public int Id { get; }
         public string Name { get; }
-        public bool IsItMe => isItMe;
         public UserVariable GetVariable(string name) => vars.TryGetValue(name, out UserVariable v) ? v : null;
         public bool ContainsVariable(string name) => vars.ContainsKey(name);
     }

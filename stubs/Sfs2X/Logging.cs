@@ -5,7 +5,6 @@ namespace Sfs2X.Logging
     {
         DEBUG = 100,
         INFO = 200,
-        WARN = 300,
-        ERROR = 400
+        WARN = 300
     }
 }

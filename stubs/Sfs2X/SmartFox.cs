@@ -255,7 +255,6 @@ namespace Sfs2X
                 case SFSEvent.LOGIN:
                     Reset();
                     SFSUser me = GetUser(m["user"]);
-                    me.isItMe = true;
                     MySelf = me;
                     foreach (JsonNode r in m["rooms"].AsArray())
                     {

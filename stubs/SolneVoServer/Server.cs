@@ -249,13 +249,6 @@ namespace SolneVoServer
             return req.RemoteEndPoint.Address.ToString();
         }
 
-        // Answers one POST body as the server would; usable in-process without HTTP.
-        public string Handle(string body, string ip = "127.0.0.1", string userAgent = null)
-        {
-            string type;
-            return Handle(body, ip, userAgent, out type);
-        }
-
         string Handle(string body, string ip, string userAgent, out string type)
         {
             type = "application/json";
@@ -362,9 +355,7 @@ namespace SolneVoServer
                 PushNotice notice = new PushNotice
                 {
                     Id = State.NewId().ToString("X8"),
-                    Application = application,
-                    Content = n?["content"]?.ToString() ?? string.Empty,
-                    Sent = State.Now
+                    Content = n?["content"]?.ToString() ?? string.Empty
                 };
                 if (n?["devices"] is JsonArray devices)
                 {

@@ -41,14 +41,12 @@ namespace SolneVoServer
     {
         public string Sid;
         public int Mid;
-        public long Created;
     }
 
     public class Friendship
     {
         public int A;
         public int B;
-        public long Since;
     }
 
     public class FriendRequestRecord
@@ -86,7 +84,6 @@ namespace SolneVoServer
         public TournamentStatus Status;
         public int WinnerMid;
         public long Created;
-        public long Completed;
 
         public Player Find(int mid)
         {
@@ -103,13 +100,11 @@ namespace SolneVoServer
         public int CompetitorMid;
         public int Seed;
         public int Status;
-        public int? SenderScore;
         public int? CompetitorScore;
         public bool SenderFeePaid;
         public bool CompetitorFeePaid;
         public int WinnerMid;
         public long Created;
-        public long Completed;
         public bool RejectionShown;
     }
 
@@ -134,10 +129,8 @@ namespace SolneVoServer
     public class PushNotice
     {
         public string Id;
-        public string Application;
         public string Content;
         public List<string> Devices = new List<string>();
-        public long Sent;
     }
 
     public class Referral
@@ -214,7 +207,7 @@ namespace SolneVoServer
         {
             if (a != b && !AreFriends(a, b))
             {
-                Friendships.Add(new Friendship { A = a, B = b, Since = Now });
+                Friendships.Add(new Friendship { A = a, B = b });
             }
         }
 
@@ -227,7 +220,7 @@ namespace SolneVoServer
         {
             byte[] bytes = new byte[16];
             Random.NextBytes(bytes);
-            Session s = new Session { Sid = Convert.ToHexString(bytes).ToLowerInvariant(), Mid = m.Mid, Created = Now };
+            Session s = new Session { Sid = Convert.ToHexString(bytes).ToLowerInvariant(), Mid = m.Mid };
             Sessions.Add(s);
             return s;
         }

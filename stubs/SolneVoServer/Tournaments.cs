@@ -121,7 +121,6 @@ namespace SolneVoServer
             List<Player> scored = t.Players.Where(p => p.Score.HasValue).ToList();
             int best = scored.Max(p => p.Score.Value);
             List<Player> top = scored.Where(p => p.Score == best).ToList();
-            t.Completed = State.Now;
             if (top.Count == 1)
             {
                 t.Status = TournamentStatus.Decided;
@@ -302,7 +301,6 @@ namespace SolneVoServer
             }
             RefundFees(t);
             t.Status = TournamentStatus.Refunded;
-            t.Completed = State.Now;
             return Success();
         }
 
@@ -608,10 +606,8 @@ namespace SolneVoServer
             {
                 return Error("This challenge cannot be played now");
             }
-            r.SenderScore = score;
             Reward(c.Me, rewardPoints);
             r.Status = 4;
-            r.Completed = State.Now;
             r.WinnerMid = score > r.CompetitorScore ? r.SenderMid : score < r.CompetitorScore ? r.CompetitorMid : 0;
             if (r.WinnerMid != 0)
             {

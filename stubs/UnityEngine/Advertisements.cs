@@ -13,25 +13,11 @@ namespace UnityEngine.Advertisements
     public class ShowOptions
     {
         public Action<ShowResult> resultCallback;
-        public string gamerSid;
     }
 
     public static class Advertisement
     {
-        public static bool isInitialized { get; private set; }
-
-        public static void Initialize(string gameId, bool testMode)
-        {
-            isInitialized = true;
-        }
-
         public static bool IsReady() => true;
-        public static bool IsReady(string placementId) => true;
-
-        public static void Show()
-        {
-            Show(null, null);
-        }
 
         public static void Show(ShowOptions showOptions)
         {

@@ -101,24 +101,20 @@ namespace UnityEngine
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
         internal static void Advance(float delta)
         {
-            (unscaledDeltaTime, deltaTime) = (delta, delta * timeScale);
-            unscaledTime += delta;
+            deltaTime = delta * timeScale;
             time += deltaTime;
             frameCount++;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            time = deltaTime = 0f;
             (frameCount, timeScale) = (0, 1f);
             clock.Restart();
         }
@@ -205,11 +201,9 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         internal static void NextFrame()
         {
@@ -220,8 +214,6 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            up.Clear();
-            up.UnionWith(down);
             down.Clear();
         }
     }
@@ -229,15 +221,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Engine.Log(message == null ? "Null" : message.ToString());
-        public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) => Log(message);
         public static void LogException(Exception e) => Engine.Log(e.GetType().Name + ": " + e.Message + (e.StackTrace == null ? "" : "\n" + e.StackTrace));
     }
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-        public float progress => 1f;
     }
 
     public static class Resources
@@ -249,39 +238,10 @@ namespace UnityEngine
     {
     }
 
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
     public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header)
         {
-        }
-    }
-
-    public sealed class TooltipAttribute : Attribute
-    {
-        public TooltipAttribute(string tooltip)
-        {
-        }
-    }
-
-    public sealed class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public readonly Type m_Type0;
-
-        public RequireComponent(Type requiredComponent)
-        {
-            m_Type0 = requiredComponent;
         }
     }
 }

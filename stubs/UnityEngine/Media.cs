@@ -29,17 +29,13 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         Sprite()
         {
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite();
         }
     }
 
@@ -64,20 +60,11 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float time { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool mute { get; set; }
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play()
         {
             isPlaying = clip != null;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-            time = 0f;
         }
 
         public void PlayOneShot(AudioClip clip)

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get; set; } = "";
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => id;
@@ -29,7 +28,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void DestroyImmediate(Object obj) => DestroyNow(obj);
 
         public static void Destroy(Object obj, float t)
         {
@@ -41,12 +39,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            GameObject g = Engine.objects.Find(o => o.activeInHierarchy && (o is T || o.GetComponent<T>() != null));
-            return g as T ?? g?.GetComponent<T>();
         }
 
         internal static void DestroyNow(Object obj)
@@ -192,10 +184,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool destroying, wasActive;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, true)
         {
         }
@@ -280,13 +268,6 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                if (GetComponent(required.m_Type0) == null)
-                {
-                    AddComponent(required.m_Type0);
-                }
-            }
             Component c = Attach(componentType);
             (c as MonoBehaviour)?.Sync();
             return c;
@@ -299,14 +280,6 @@ namespace UnityEngine
         }
 
         public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            T[] all = GetComponents<T>(true, includeInactive);
-            return all.Length > 0 ? all[0] : default;
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponents<T>(true, includeInactive);
 
         public T[] GetComponents<T>() => GetComponents<T>(false);
 
@@ -327,8 +300,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static GameObject Find(string name) => Engine.objects.Find(g => g.name == name && g.activeInHierarchy);
     }
 
     public class Component : Object
@@ -357,8 +328,6 @@ namespace UnityEngine
         internal virtual void Discard() => destroyed = true;
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -498,8 +467,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
         public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
     }
 
@@ -511,7 +478,6 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

@@ -24,10 +24,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
-        {
-        }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -88,7 +84,6 @@ namespace UnityEngine
         }
 
         public string url { get; }
-        public bool isDone => done;
         public override bool keepWaiting => !done;
         public string error => done ? failure : null;
         public byte[] bytes => done ? data ?? new byte[0] : new byte[0];
@@ -117,8 +112,6 @@ namespace UnityEngine
             }
             return result.ToString();
         }
-
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
     }
 
     public class WWWForm
@@ -134,9 +127,6 @@ namespace UnityEngine
             fields.Append(WWW.EscapeURL(fieldName)).Append('=').Append(WWW.EscapeURL(value ?? ""));
         }
 
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public byte[] data => Encoding.UTF8.GetBytes(fields.ToString());
-
-        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
     }
 }
