@@ -12,6 +12,8 @@ namespace SolneVo.Example
     {
         static Player player;
         static string lastScreen = string.Empty;
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static TimeSpan lastFrame;
 
         public static int Main(string[] args)
         {
@@ -73,15 +75,15 @@ namespace SolneVo.Example
         // Frames as Unity runs them: each one as long as it really took
         static void Run(float seconds)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            TimeSpan last = TimeSpan.Zero;
+            TimeSpan until = clock.Elapsed + TimeSpan.FromSeconds(seconds);
             do
             {
                 Thread.Sleep(30);
-                player.Step((float)(watch.Elapsed - last).TotalSeconds);
-                last = watch.Elapsed;
+                TimeSpan now = clock.Elapsed;
+                player.Step((float)(now - lastFrame).TotalSeconds);
+                lastFrame = now;
             }
-            while (last.TotalSeconds < seconds);
+            while (clock.Elapsed < until);
         }
 
         // Printed after a command when anything on screen changed, between commands when the open menus or popups did
