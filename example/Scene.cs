@@ -58,7 +58,7 @@ namespace SolneVo.Example
             Add("guiCamera", null, typeof(Camera), typeof(AudioListener));
             Add("music", null, typeof(AudioSource));
             Add("loading", canvas, typeof(Image), typeof(AnimatedSprite));
-            MenuManager menuManager = (MenuManager)Add("MenuManager", null, typeof(MenuManager)).GetComponent(typeof(MenuManager));
+            Add("MenuManager", null, typeof(MenuManager));
             Type[] menus = { typeof(Menu), typeof(LobbyMenu), typeof(DemoGame), typeof(PlacedMenu), typeof(Menu), typeof(LoginMenu),
                 typeof(FriendsMenu), typeof(Menu), typeof(RankingsMenu), typeof(ExtendedMenu), typeof(NotificationsMenu_CD), typeof(Menu), typeof(RegisterMenu) };
             string[] menuFields = { "tiers", "lobby", "game", "placed", "main", "login", "friends", "store", "rankings", "extendedMenu", "notifications", "singlePlayerEnd", "register" };
