@@ -32,15 +32,15 @@ namespace SolneVo.Tests
         static void PlaySmartMatch(Harness h, bool quit = false)
         {
             h.Do("press SolneVo OnSmartChallenge 0");
-            Assert.True(h.Until(() => ((DemoGame)MenuManager.Instance.game).timeLeft.text.StartsWith("Time: ")), h.Player.Screen());
+            h.Expect(() => ((DemoGame)MenuManager.Instance.game).timeLeft.text.StartsWith("Time: "));
             h.Do("press game Tap");
             if (quit)
             {
                 h.Do("key Escape");
-                Assert.True(h.Until(() => Alerts.Instance.pauseMessage.IsActive()), h.Player.Screen());
+                h.Expect(() => Alerts.Instance.pauseMessage.IsActive());
                 h.Do("press Alerts QuitMatch");
             }
-            Assert.True(h.Until(() => PlacedMenu.Instance.isActiveAndEnabled), h.Player.Screen());
+            h.Expect(() => PlacedMenu.Instance.isActiveAndEnabled);
             h.Wait(0.3f);
         }
 
@@ -63,7 +63,7 @@ namespace SolneVo.Tests
                 Assert.True(Extended.main.activeSelf && !Extended.themes.activeSelf);
 
                 h.Start(Themes);
-                Assert.True(h.Until(() => SDK_Manager.Instance.isLoggedIn), h.Player.Screen());
+                h.Expect(() => SDK_Manager.Instance.isLoggedIn);
                 Assert.Same(Extended.backgrounds[2], Extended.background.sprite);
                 Assert.Same(Extended.backgrounds[2], Extended.loading.sprite);
             }
@@ -97,12 +97,12 @@ namespace SolneVo.Tests
             {
                 h.Start(settings => settings.allowESP = true);
                 h.LogIn("player1", "pass1");
-                Assert.True(h.Until(() => Extended.shareLeadersOnly.All(go => go.activeSelf)), h.Player.Screen());
+                h.Expect(() => Extended.shareLeadersOnly.All(go => go.activeSelf));
 
                 h.Do("press main SwitchTo extendedMenu");
                 h.Do("press extendedMenu Logout");
                 h.LogIn("player3", "pass3");
-                Assert.True(h.Until(() => Extended.shareLeadersOnly.All(go => !go.activeSelf)), h.Player.Screen());
+                h.Expect(() => Extended.shareLeadersOnly.All(go => !go.activeSelf));
             }
         }
 
@@ -113,10 +113,10 @@ namespace SolneVo.Tests
             {
                 h.LogIn("player4", "pass4");
                 h.Do("press SolneVo OnSmartChallenge 0");
-                Assert.True(h.Until(() => h.Player.Screen().Contains("You're out Free Points")), h.Player.Screen());
+                h.Expect(() => h.Player.Screen().Contains("You're out Free Points"));
 
                 h.Do("press Alerts ShowAd");
-                Assert.True(h.Until(() => Alerts.Instance.adReward.activeSelf && BottomBarScript.Instance.freePoints.text == "1"), h.Player.Screen());
+                h.Expect(() => Alerts.Instance.adReward.activeSelf && BottomBarScript.Instance.freePoints.text == "1");
                 Assert.DoesNotContain("You're out Free Points", h.Player.Screen());
                 Assert.Equal(1, h.Web.State.FindMember(4).FreePlayPoints);
             }
@@ -132,7 +132,7 @@ namespace SolneVo.Tests
                 Assert.True(PlacedMenu.Instance.adButton.activeSelf, h.Player.Screen());
                 h.Do("press placed ShowAd");
                 Assert.False(PlacedMenu.Instance.adButton.activeSelf);
-                Assert.True(h.Until(() => Alerts.Instance.adReward.activeSelf), h.Player.Screen());
+                h.Expect(() => Alerts.Instance.adReward.activeSelf);
                 Assert.Equal(10 - 1 + 1, h.Web.State.FindMember(1).FreePlayPoints);
 
                 h.Do("press placed OnNext");
@@ -152,7 +152,7 @@ namespace SolneVo.Tests
             using (Harness h = new Harness())
             {
                 h.LogIn("player1", "pass1");
-                Assert.True(h.Until(() => h.Web.State.Devices.Any(d => d.Mid == 1 && d.Active)), h.Player.Screen());
+                h.Expect(() => h.Web.State.Devices.Any(d => d.Mid == 1 && d.Active));
 
                 h.Do("press main SwitchTo extendedMenu");
                 h.Do("press extendedMenu Logout");
@@ -173,12 +173,12 @@ namespace SolneVo.Tests
                 // player3 has never logged in on a device
                 h.Do("press friends ChallengeOfflineFriend 3 \"Player Three\"");
                 h.Do("press Alerts SelectOfflinePrize 0");
-                Assert.True(h.Until(() => h.Logs.Any(l => l.StartsWith("get-pushwoosh-hwids result"))), h.Player.Screen());
+                h.Expect(() => h.Logs.Any(l => l.StartsWith("get-pushwoosh-hwids result")));
                 Assert.DoesNotContain(h.Logs, l => l.StartsWith("push: "));
 
                 h.Do("press friends ChallengeOfflineFriend 2 \"Player Two\"");
                 h.Do("press Alerts SelectOfflinePrize 0");
-                Assert.True(h.Until(() => h.Web.State.Pushes.Any()), h.Player.Screen());
+                h.Expect(() => h.Web.State.Pushes.Any());
                 Assert.Equal("Player One sent you a challenge request", h.Web.State.Pushes.Single().Content);
                 Assert.Equal(new[] { h.Web.State.Devices.Single(d => d.Mid == 2).Hwid }, h.Web.State.Pushes.Single().Devices);
             }
@@ -193,16 +193,16 @@ namespace SolneVo.Tests
                 PlaySmartMatch(h);
                 Text notice = PushNotificationManager.Instance.notification;
                 Assert.True(notice.IsActive() && notice.text == "Please wait while the game saves your match video recording");
-                Assert.True(h.Until(() => File.Exists(Gif)), h.Player.Screen());
+                h.Expect(() => File.Exists(Gif));
                 Assert.Equal("GIF89a", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Gif), 0, 6));
                 Assert.True(h.Until(() => !notice.IsActive()));
 
                 File.Delete(Gif);
                 h.Do("press placed OnNext");
                 h.Do("press SolneVo OnSmartChallenge 0");
-                Assert.True(h.Until(() => MenuManager.Instance.game.isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => MenuManager.Instance.game.isActiveAndEnabled);
                 CD_Manager.Surrender();
-                Assert.True(h.Until(() => PlacedMenu.Instance.isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => PlacedMenu.Instance.isActiveAndEnabled);
                 h.Wait(1);
                 Assert.False(File.Exists(Gif) || notice.IsActive());
             }
@@ -231,9 +231,9 @@ namespace SolneVo.Tests
                 Assert.True(music.clip == Harness.Menu("main").clip.clip && !music.GetComponent<AudioLowPassFilter>().enabled);
 
                 h.Do("press SolneVo StartSinglePlayerMatch");
-                Assert.True(h.Until(() => MenuManager.Instance.game.isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => MenuManager.Instance.game.isActiveAndEnabled);
                 Assert.False(music.gameObject.activeSelf);
-                Assert.True(h.Until(() => Harness.Menu("singlePlayerEnd").isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
                 Assert.True(music.gameObject.activeSelf);
             }
         }
@@ -263,7 +263,7 @@ namespace SolneVo.Tests
                 Assert.StartsWith("menus: friends |", h.Player.Screen());
 
                 h.Do("press SolneVo StartSinglePlayerMatch");
-                Assert.True(h.Until(() => menus.game.isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => menus.game.isActiveAndEnabled);
                 Assert.False(menus.topBar.activeSelf || menus.bottomBar.activeSelf);
             }
         }
@@ -277,11 +277,11 @@ namespace SolneVo.Tests
                 PlaySmartMatch(h);
                 Alerts.GenericMessage("A message over the result");
                 h.Do("key Escape");
-                Assert.True(h.Until(() => Harness.Message == null), h.Player.Screen());
+                h.Expect(() => Harness.Message == null);
                 Assert.True(PlacedMenu.Instance.isActiveAndEnabled);
 
                 h.Do("key Escape");
-                Assert.True(h.Until(() => Harness.Menu("main").isActiveAndEnabled && !PlacedMenu.Instance.isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => Harness.Menu("main").isActiveAndEnabled && !PlacedMenu.Instance.isActiveAndEnabled);
             }
         }
 

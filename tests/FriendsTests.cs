@@ -55,10 +55,6 @@ namespace SolneVo.Tests
             return Obj("friends", button).GetComponent<Button>().interactable;
         }
 
-        static void Until(Harness h, System.Func<bool> condition)
-        {
-            Assert.True(h.Until(condition), h.Player.Screen());
-        }
 
         [Fact]
         public void FriendsListShowsEightFriendsAPageAndPagesThroughTheRest()
@@ -68,7 +64,7 @@ namespace SolneVo.Tests
                 h.LogIn("player1", "pass1");
                 AddFans(h, 8, true);
                 h.Do("press main SwitchTo friends");
-                Until(h, () => Friends.Split(", ").Length == 8);
+                h.Expect(() => Friends.Split(", ").Length == 8);
                 Assert.Equal("9 Friends", Text("friends", "totalFriends"));
                 Assert.Null(Status);
                 Assert.True(Interactable("nextButton"));
@@ -76,13 +72,13 @@ namespace SolneVo.Tests
                 string firstPage = Friends;
 
                 h.Do("press friends NextPage");
-                Until(h, () => Friends.Split(", ").Length == 1);
+                h.Expect(() => Friends.Split(", ").Length == 1);
                 Assert.DoesNotContain(Friends, firstPage);
                 Assert.False(Interactable("nextButton"));
                 Assert.True(Interactable("previousButton"));
 
                 h.Do("press friends PreviousPage");
-                Until(h, () => Friends == firstPage);
+                h.Expect(() => Friends == firstPage);
                 Assert.False(Interactable("previousButton"));
             }
         }
@@ -94,14 +90,14 @@ namespace SolneVo.Tests
             {
                 h.LogIn("player4", "pass4");
                 h.Do("press main SwitchTo friends");
-                Until(h, () => Status == "You have no friends yet, add friends under the ADD tab");
+                h.Expect(() => Status == "You have no friends yet, add friends under the ADD tab");
                 Assert.Equal("0 Friends", Text("friends", "totalFriends"));
                 Assert.Equal(string.Empty, Friends);
                 Assert.False(Interactable("nextButton"));
 
                 h.Web.State.MakeFriends(4, 5);
                 h.Do("press friends OpenSubMenu List");
-                Until(h, () => Friends == "Player Five");
+                h.Expect(() => Friends == "Player Five");
                 Assert.Equal("1 Friends", Text("friends", "totalFriends"));
                 Assert.Null(Status);
             }
@@ -116,26 +112,26 @@ namespace SolneVo.Tests
                 h.Do("press main SwitchTo friends");
                 h.Do("type searchKey player");
                 h.Do("press friends Search");
-                Until(h, () => Friends == "Player Two");
+                h.Expect(() => Friends == "Player Two");
 
                 h.Do("press friends ChangeSearchKeyFriends USERNAME");
                 h.Do("type searchKey two");
                 h.Do("press friends Search");
-                Until(h, () => Status == "No friends found with this keyword");
+                h.Expect(() => Status == "No friends found with this keyword");
                 Assert.Equal(string.Empty, Friends);
 
                 h.Do("press friends OpenSubMenu Add");
                 h.Do("press friends ChangeSearchKeyFriends \"PUBLIC DISPLAY NAME\"");
                 h.Do("type searchKey t");
                 h.Do("press friends Search");
-                Until(h, () => Friends == "Player Three");
+                h.Expect(() => Friends == "Player Three");
                 Assert.True(Obj("friends0", "sendFriendRequestBtn").activeSelf);
                 Assert.False(Obj("friends0", "removeFriendButton").activeSelf);
 
                 h.Do("press friends ChangeSearchKeyFriends EMAIL");
                 h.Do("type searchKey player4@");
                 h.Do("press friends Search");
-                Until(h, () => Friends == "Player Four");
+                h.Expect(() => Friends == "Player Four");
             }
         }
 
@@ -151,11 +147,11 @@ namespace SolneVo.Tests
                 h.Do("press friends ChangeSearchKeyFriends EMAIL");
                 h.Do("type searchKey fans.example.com");
                 h.Do("press friends Search");
-                Until(h, () => Friends.Split(", ").Length == 8);
+                h.Expect(() => Friends.Split(", ").Length == 8);
                 Assert.True(Interactable("nextButton"));
 
                 h.Do("press friends NextPage");
-                Until(h, () => Friends.Split(", ").Length == 1);
+                h.Expect(() => Friends.Split(", ").Length == 1);
                 Assert.False(Interactable("nextButton"));
                 Assert.True(Interactable("previousButton"));
             }
@@ -173,21 +169,21 @@ namespace SolneVo.Tests
                 h.Do("press friends OpenSubMenu Add");
                 h.Do("type searchKey three");
                 h.Do("press friends Search");
-                Until(h, () => Friends == "Player Three");
+                h.Expect(() => Friends == "Player Three");
 
                 h.Do("press friends0 SendFriendRequest");
-                Until(h, () => Harness.Message == "Friend Request sent to Player Three");
+                h.Expect(() => Harness.Message == "Friend Request sent to Player Three");
                 Assert.NotNull(h.Web.State.FindFriendRequest(1, 3));
                 Assert.False(Obj("friends0", "sendFriendRequestBtn").activeSelf);
-                Until(h, () => h.Web.State.Pushes.Count == 1);
+                h.Expect(() => h.Web.State.Pushes.Count == 1);
                 Assert.Equal("Player One sent you a friend request", h.Web.State.Pushes[0].Content);
                 Assert.Equal(new[] { "phone-of-3" }, h.Web.State.Pushes[0].Devices);
 
                 h.Do("press Alerts CloseGenericMessage");
                 h.Do("press friends Search");
-                Until(h, () => Friends == "Player Three");
+                h.Expect(() => Friends == "Player Three");
                 h.Do("press friends0 SendFriendRequest");
-                Until(h, () => Harness.Message == "Friend request already sent");
+                h.Expect(() => Harness.Message == "Friend request already sent");
                 Assert.Single(h.Web.State.FriendRequests);
                 h.Wait(1);
                 Assert.Single(h.Web.State.Pushes);
@@ -205,17 +201,17 @@ namespace SolneVo.Tests
                 h.Web.State.History.Add(new HistoryEntry { Id = 901, Mid = 1, CompetitorMid = 4, Won = false, Prize = 0, Completed = now - 60 });
                 h.Web.State.FriendRequests.Add(new FriendRequestRecord { Id = 902, From = 4, To = 1, Created = now });
                 h.Do("press main SwitchTo notifications");
-                Until(h, () => Rows("notifications", "mainMatchResults", "playerName") == "Player Three, Player Four");
+                h.Expect(() => Rows("notifications", "mainMatchResults", "playerName") == "Player Three, Player Four");
                 Assert.True(Obj("mainMatchResults0", "friendRequest").activeSelf);
 
                 h.Do("press mainMatchResults0 SendFriendRequest");
-                Until(h, () => Harness.Message == "Friend Request sent to Player Three");
+                h.Expect(() => Harness.Message == "Friend Request sent to Player Three");
                 Assert.NotNull(h.Web.State.FindFriendRequest(1, 3));
                 Assert.False(Obj("mainMatchResults0", "friendRequest").activeSelf);
                 Assert.True(Obj("mainMatchResults0", "friendRequestSent").activeSelf);
 
                 h.Do("press mainMatchResults1 SendFriendRequest");
-                Until(h, () => Harness.Message == "Player Four already sent you a friend request");
+                h.Expect(() => Harness.Message == "Player Four already sent you a friend request");
                 Assert.Null(h.Web.State.FindFriendRequest(1, 4));
                 Assert.True(Obj("mainMatchResults1", "friendRequest").activeSelf);
             }
@@ -233,32 +229,32 @@ namespace SolneVo.Tests
                 s.FriendRequests.Add(new FriendRequestRecord { Id = 902, From = 1, To = 5, Created = s.Now });
                 h.Do("press main SwitchTo friends");
                 h.Do("press friends OpenSubMenu Requests");
-                Until(h, () => Rows("friends", "requests", "playerName") == "Player Three, Player Four");
+                h.Expect(() => Rows("friends", "requests", "playerName") == "Player Three, Player Four");
                 Assert.True(Obj("requests0", "incoming0").activeSelf);
                 Assert.False(Obj("requests0", "outgoing0").activeSelf);
 
                 h.Do("press requests0 Accept");
-                Until(h, () => Harness.Message == "Player Three is now your friend");
+                h.Expect(() => Harness.Message == "Player Three is now your friend");
                 Assert.True(s.AreFriends(1, 3));
                 Assert.Null(s.FindFriendRequest(3, 1));
                 Assert.Equal("Player Four", Rows("friends", "requests", "playerName"));
 
                 h.Do("press requests1 Decline");
-                Until(h, () => Harness.Message == "Player Four Friend Request declined");
+                h.Expect(() => Harness.Message == "Player Four Friend Request declined");
                 Assert.False(s.AreFriends(1, 4));
                 Assert.Null(s.FindFriendRequest(4, 1));
 
                 h.Do("press friends ToggleFriendRequest Outgoing");
-                Until(h, () => Rows("friends", "requests", "playerName") == "Player Five");
+                h.Expect(() => Rows("friends", "requests", "playerName") == "Player Five");
                 Assert.True(Obj("requests0", "outgoing0").activeSelf);
                 Assert.False(Obj("requests0", "incoming0").activeSelf);
                 h.Do("press requests0 Cancel");
-                Until(h, () => Harness.Message == "Player Five Friend Request Canceled");
+                h.Expect(() => Harness.Message == "Player Five Friend Request Canceled");
                 Assert.Empty(s.FriendRequests);
                 Assert.False(s.AreFriends(1, 5));
 
                 h.Do("press friends ToggleFriendRequest Incoming");
-                Until(h, () => Status == "No Requests Found");
+                h.Expect(() => Status == "No Requests Found");
                 Assert.Equal(string.Empty, Rows("friends", "requests", "playerName"));
             }
         }
@@ -271,7 +267,7 @@ namespace SolneVo.Tests
                 h.LogIn("player1", "pass1");
                 h.Web.State.MakeFriends(1, 3);
                 h.Do("press main SwitchTo friends");
-                Until(h, () => Friends == "Player Three, Player Two");
+                h.Expect(() => Friends == "Player Three, Player Two");
 
                 h.Do("press friends1 RemoveFriend");
                 Assert.Equal("Are you sure you want to remove Player Two from your friends list?", Text("yes_no_gameObject", "yes_no_text"));
@@ -283,7 +279,7 @@ namespace SolneVo.Tests
 
                 h.Do("press friends1 RemoveFriend");
                 h.Do("press Alerts Yes");
-                Until(h, () => Harness.Message == "Player Two was removed from your friend list.");
+                h.Expect(() => Harness.Message == "Player Two was removed from your friend list.");
                 Assert.False(h.Web.State.AreFriends(1, 2));
                 Assert.Equal("Player Three", Friends);
 
@@ -291,7 +287,7 @@ namespace SolneVo.Tests
                 h.Web.State.Friendships.Clear();
                 h.Do("press friends0 RemoveFriend");
                 h.Do("press Alerts Yes");
-                Until(h, () => Harness.Message == "You are not friends");
+                h.Expect(() => Harness.Message == "You are not friends");
                 Assert.Equal("Player Three", Friends);
             }
         }

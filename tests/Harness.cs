@@ -60,7 +60,7 @@ namespace SolneVo.Tests
             Do("type username " + username);
             Do("type password " + password);
             Do("press login OnLogin");
-            Assert.True(Until(() => SDK_Manager.Instance.isLoggedIn && Menu("main").gameObject.activeSelf), Player.Screen());
+            Expect(() => SDK_Manager.Instance.isLoggedIn && Menu("main").gameObject.activeSelf);
         }
 
         public void Do(string command)
@@ -85,6 +85,12 @@ namespace SolneVo.Tests
                 }
             }
             return condition();
+        }
+
+        // Asserts that the condition comes to hold while the frames run
+        public void Expect(Func<bool> condition)
+        {
+            Assert.True(Until(condition), Player.Screen() + (Other == null ? string.Empty : "\n" + Other.Screen()));
         }
 
         public void Wait(float seconds)

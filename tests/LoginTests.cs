@@ -24,7 +24,7 @@ namespace SolneVo.Tests
             using (Harness h = new Harness())
             {
                 h.Start();
-                Assert.True(h.Until(() => Harness.Menu("login").gameObject.activeSelf), h.Player.Screen());
+                h.Expect(() => Harness.Menu("login").gameObject.activeSelf);
 
                 h.Do("type username \"   \"");
                 h.Do("type password pass1");
@@ -35,7 +35,7 @@ namespace SolneVo.Tests
                 h.Do("type username player1");
                 h.Do("type password wrong");
                 h.Do("press login OnLogin");
-                Assert.True(h.Until(() => Harness.Message == "Wrong username or password"), h.Player.Screen());
+                h.Expect(() => Harness.Message == "Wrong username or password");
                 h.Wait(1);
                 Assert.True(Harness.Menu("login").gameObject.activeSelf, h.Player.Screen());
                 Assert.False(SDK_Manager.Instance.isLoggedIn);

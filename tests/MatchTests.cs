@@ -12,10 +12,6 @@ namespace SolneVo.Tests
     {
         static DemoGame Game => (DemoGame)MenuManager.Instance.game;
 
-        static void See(Harness h, Func<bool> condition) => Assert.True(h.Until(condition), h.Player.Screen());
-
-        static void See(Harness h, SecondPlayer other, string text) => Assert.True(h.Until(() => other.Screen().Contains(text)), other.Screen());
-
         // The web server's state, read under its lock (its requests run on other threads)
         static T Web<T>(Harness h, Func<ServerState, T> read)
         {
@@ -40,9 +36,9 @@ namespace SolneVo.Tests
             {
                 h.LogIn("player1", "pass1");
                 h.Do("press SolneVo StartSinglePlayerMatch");
-                See(h, Playing);
+                h.Expect(Playing);
                 h.Do("press game Tap");
-                See(h, () => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
+                h.Expect(() => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
                 Assert.Equal("1200 MP, 10 FP", Points(h, 1));
                 Assert.Empty(Web(h, s => s.Tournaments.ToList()));
 
@@ -63,21 +59,21 @@ namespace SolneVo.Tests
                 h.LogIn("player1", "pass1");
                 SecondPlayer other = h.LogInOther("player3", "pass3");
                 h.Do("press SolneVo OnSmartChallenge 1");
-                See(h, Playing);
+                h.Expect(Playing);
                 Tournament t = Web(h, s => s.Tournaments.Single());
                 Assert.Equal(t.Seed, CD_Manager.Random.seed);
                 Assert.Equal("1140 MP, 10 FP", Points(h, 1));
                 h.Do("press game Tap");
                 h.Do("press game Tap");
-                See(h, () => Placed("Score posted, you\nwill get matched later") && Web(h, s => t.Players[0].Score.HasValue));
+                h.Expect(() => Placed("Score posted, you\nwill get matched later") && Web(h, s => t.Players[0].Score.HasValue));
                 Assert.Equal(PlacedMenu.Instance.playerScore.text, Web(h, s => t.Players[0].Score.ToString()));
 
                 // on the same seed the second player's one tap scores less than two
                 other.Do("press SolneVo OnSmartChallenge 1");
-                See(h, other, "game/timeLeft: Time:");
+                h.Expect(() => other.Screen().Contains("game/timeLeft: Time:"));
                 other.Do("press game Tap");
-                See(h, other, "placed/cash: Score posted");
-                See(h, () => Web(h, s => t.Status == TournamentStatus.Decided));
+                h.Expect(() => other.Screen().Contains("placed/cash: Score posted"));
+                h.Expect(() => Web(h, s => t.Status == TournamentStatus.Decided));
                 Assert.Equal(1, t.WinnerMid);
                 Assert.Equal(26, Web(h, s => s.FindMember(1).Winnings));
                 Assert.Equal("540 MP, 5 FP", Points(h, 3));
@@ -93,17 +89,17 @@ namespace SolneVo.Tests
                 h.LogIn("player1", "pass1");
                 SecondPlayer poor = h.LogInOther("player4", "pass4");
                 poor.Do("press SolneVo OnSmartChallenge 0");
-                See(h, poor, "needMoreFreePoints: You're out Free Points");
+                h.Expect(() => poor.Screen().Contains("needMoreFreePoints: You're out Free Points"));
                 poor.Do("press bottomBar CloseNeeMoreFreePoints");
                 poor.Do("press SolneVo OnSmartChallenge 1");
-                See(h, poor, "needMoreMatchPoints: You need more 60 Match Points");
+                h.Expect(() => poor.Screen().Contains("needMoreMatchPoints: You need more 60 Match Points"));
 
                 // no tap: a score of 0 is an error, the free point comes back
                 h.Do("press SolneVo OnSmartChallenge 0");
-                See(h, Playing);
+                h.Expect(Playing);
                 Assert.Equal("1200 MP, 9 FP", Points(h, 1));
-                See(h, () => Placed("Error happened!\nFee Refunded"));
-                See(h, () => Web(h, s => s.Tournaments.Single().Status == TournamentStatus.Refunded));
+                h.Expect(() => Placed("Error happened!\nFee Refunded"));
+                h.Expect(() => Web(h, s => s.Tournaments.Single().Status == TournamentStatus.Refunded));
                 Assert.Equal("1200 MP, 10 FP", Points(h, 1));
             }
         }
@@ -118,28 +114,28 @@ namespace SolneVo.Tests
                 h.Do("press friends ChallengeOfflineFriend 2 \"Player Two\"");
                 Assert.True(Alerts.Instance.selectPrizeOffline.activeSelf);
                 h.Do("press Alerts SelectOfflinePrize 0");
-                See(h, () => Alerts.Instance.offlinerequestSent.IsActive());
+                h.Expect(() => Alerts.Instance.offlinerequestSent.IsActive());
                 Assert.StartsWith("Challenge Request sent to Player Two", Alerts.Instance.offlinerequestSent.text);
                 ChallengeRequestRecord r = Web(h, s => s.ChallengeRequests.Single());
                 Assert.Equal("1200 MP, 9 FP", Points(h, 1));
 
                 other.Do("press main SwitchTo notifications");
-                See(h, other, "mainChallengeRequests0/playerName: player1");
+                h.Expect(() => other.Screen().Contains("mainChallengeRequests0/playerName: player1"));
                 other.Do("press mainChallengeRequests0 AcceptChallenge");
-                See(h, other, "game/timeLeft: Time:");
+                h.Expect(() => other.Screen().Contains("game/timeLeft: Time:"));
                 other.Do("press game Tap");
-                See(h, other, "placed/cash: Score posted, Challenging player1");
-                See(h, () => Web(h, s => r.Status == 2));
+                h.Expect(() => other.Screen().Contains("placed/cash: Score posted, Challenging player1"));
+                h.Expect(() => Web(h, s => r.Status == 2));
                 Assert.Equal("600 MP, 9 FP", Points(h, 2));
 
                 // the sender's turn, on the same seed: two taps beat one
                 h.Do("press main SwitchTo notifications");
-                See(h, () => NotificationsMenu_CD.Instance.mainChallengeRequests[0].playBtn.activeInHierarchy);
+                h.Expect(() => NotificationsMenu_CD.Instance.mainChallengeRequests[0].playBtn.activeInHierarchy);
                 h.Do("press mainChallengeRequests0 PlayChallenge");
-                See(h, Playing);
+                h.Expect(Playing);
                 h.Do("press game Tap");
                 h.Do("press game Tap");
-                See(h, () => Placed("Score posted, Challenging player2") && Web(h, s => r.Status == 4));
+                h.Expect(() => Placed("Score posted, Challenging player2") && Web(h, s => r.Status == 4));
                 Assert.Equal(1, r.WinnerMid);
                 Assert.Equal(new[] { "1 won against 2", "2 lost against 1" }, History(h));
             }
@@ -154,25 +150,25 @@ namespace SolneVo.Tests
                 SecondPlayer other = h.LogInOther("player2", "pass2");
                 h.Do("press friends ChallengeOfflineFriend 3 \"Player Three\"");
                 h.Do("press Alerts SelectOfflinePrize 1");
-                See(h, () => Alerts.Instance.offlinerequestSent.IsActive());
+                h.Expect(() => Alerts.Instance.offlinerequestSent.IsActive());
                 Assert.Equal("1140 MP, 10 FP", Points(h, 1));
                 h.Do("press main SwitchTo notifications");
                 ChallengeRequestButton row = NotificationsMenu_CD.Instance.mainChallengeRequests[0];
-                See(h, () => row.cancelBtn.activeInHierarchy);
+                h.Expect(() => row.cancelBtn.activeInHierarchy);
                 h.Do("press mainChallengeRequests0 CancelChallenge");
-                See(h, () => BottomBarScript.Instance.matchPoints.text == "1200");
+                h.Expect(() => BottomBarScript.Instance.matchPoints.text == "1200");
                 Assert.Equal("1200 MP, 10 FP", Points(h, 1));
 
                 // region 1 plays for free only: no prize choice
                 other.Do("press friends ChallengeOfflineFriend 1 \"Player One\"");
-                See(h, other, "offlinerequestSent: Challenge Request sent to Player One");
+                h.Expect(() => other.Screen().Contains("offlinerequestSent: Challenge Request sent to Player One"));
                 Assert.DoesNotContain("selectPrizeOffline", other.Screen());
                 Assert.Equal("600 MP, 9 FP", Points(h, 2));
                 h.Do("press notifications SwitchTo main");
                 h.Do("press main SwitchTo notifications");
-                See(h, () => row.refuseBtn.activeInHierarchy && row.playerName.text == "player2");
+                h.Expect(() => row.refuseBtn.activeInHierarchy && row.playerName.text == "player2");
                 h.Do("press mainChallengeRequests0 RefuseChallenge");
-                See(h, () => Points(h, 2) == "600 MP, 10 FP");
+                h.Expect(() => Points(h, 2) == "600 MP, 10 FP");
                 Assert.Equal(new[] { 3, 3 }, Web(h, s => s.ChallengeRequests.Select(x => x.Status).ToArray()));
             }
         }
@@ -181,12 +177,12 @@ namespace SolneVo.Tests
         {
             h.LogIn("player1", "pass1");
             h.Do("press main SwitchTo lobby");
-            See(h, () => LobbyMenu.Instance.aiPlayerRows[0].isActiveAndEnabled);
+            h.Expect(() => LobbyMenu.Instance.aiPlayerRows[0].isActiveAndEnabled);
             Assert.Contains("aiPlayerRows0/nameText: Anna", h.Player.Screen());
             h.Do("press aiPlayerRows0 Challenge");
             h.Do("press Alerts SelectOnlinePrize 0");
-            See(h, () => Alerts.Instance.requestSentMsg.text == "Practice Challenge Request sent to Anna\nAwaiting reply");
-            See(h, Playing);
+            h.Expect(() => Alerts.Instance.requestSentMsg.text == "Practice Challenge Request sent to Anna\nAwaiting reply");
+            h.Expect(Playing);
         }
 
         [Fact]
@@ -202,10 +198,10 @@ namespace SolneVo.Tests
                 {
                     h.Do("press game Tap");
                 }
-                See(h, () => MultiplayerManager.CompetitorScore > 3);
+                h.Expect(() => MultiplayerManager.CompetitorScore > 3);
                 Assert.Equal(TournamentStatus.Open, Web(h, s => t.Status));
 
-                See(h, () => Placed("Practice Won!") && Web(h, s => t.Status == TournamentStatus.Decided));
+                h.Expect(() => Placed("Practice Won!") && Web(h, s => t.Status == TournamentStatus.Decided));
                 Assert.Equal(1, t.WinnerMid);
                 Assert.Equal(PlacedMenu.Instance.competitorScore.text, Web(h, s => t.Find(101).Score.ToString()));
                 Assert.Equal(new[] { "1 won against 101" }, History(h));
@@ -219,8 +215,8 @@ namespace SolneVo.Tests
             {
                 ChallengeAnnaFromTheLobby(h);
                 h.Do("press game Tap");
-                See(h, () => PlacedMenu.Instance.isActiveAndEnabled);
-                See(h, () => BottomBarScript.Instance.freePoints.text == "9");
+                h.Expect(() => PlacedMenu.Instance.isActiveAndEnabled);
+                h.Expect(() => BottomBarScript.Instance.freePoints.text == "9");
                 Assert.False(PlacedMenu.Instance.cash.IsActive());
                 Assert.True(int.Parse(PlacedMenu.Instance.competitorScore.text) > int.Parse(PlacedMenu.Instance.playerScore.text));
                 Assert.Equal(TournamentStatus.Open, Web(h, s => s.Tournaments.Single().Status));
@@ -229,16 +225,16 @@ namespace SolneVo.Tests
                 // Anna is still in that match on the server; Boris gets busy in another player's match while the challenge waits
                 h.Do("press placed OnNext");
                 h.Do("press main SwitchTo lobby");
-                See(h, () => h.Player.Screen().Contains("aiPlayerRows0/nameText: Boris"));
+                h.Expect(() => h.Player.Screen().Contains("aiPlayerRows0/nameText: Boris"));
                 h.Do("press aiPlayerRows0 Challenge");
                 h.Do("press Alerts SelectOnlinePrize 0");
-                See(h, () => Alerts.Instance.requestSentMsg.text.Contains("sent to Boris"));
+                h.Expect(() => Alerts.Instance.requestSentMsg.text.Contains("sent to Boris"));
                 lock (h.Web.State)
                 {
                     h.Web.State.Tournaments.Add(new Tournament { Id = h.Web.State.NewId(), CreatorMid = 3, Created = h.Web.State.Now,
                         Players = { new SolneVoServer.Player { Mid = 3 }, new SolneVoServer.Player { Mid = 102 } } });
                 }
-                See(h, () => Alerts.Instance.cantSendRequestMsg.IsActive());
+                h.Expect(() => Alerts.Instance.cantSendRequestMsg.IsActive());
                 Assert.Equal("Boris can't receive challenges now, try again later", Alerts.Instance.cantSendRequestMsg.text);
                 Assert.Equal(2, Web(h, s => s.Tournaments.Count));
             }
@@ -254,14 +250,14 @@ namespace SolneVo.Tests
                 {
                     SaveGamePoints saved = null;
                     SDK_Manager.Instance.GetComponent<SaveGamePoints>().Execute(s => saved = s, GamePointType.GamePoints, 50);
-                    See(h, () => saved != null);
+                    h.Expect(() => saved != null);
                     return saved.result.result + " " + saved.error;
                 }
                 string Buy()
                 {
                     string answer = null;
                     SDK_Manager.Instance.GetComponent<PurchaseMatchPoints>().Execute(100, "receipt", (ok, error) => answer = ok + " " + error);
-                    See(h, () => answer != null);
+                    h.Expect(() => answer != null);
                     return answer;
                 }
                 Assert.Equal("True ", Save());
@@ -269,7 +265,7 @@ namespace SolneVo.Tests
 
                 ChallengeTournamentWinner reported = null;
                 SDK_Manager.Instance.GetComponent<ChallengeTournamentWinner>().Execute(0, 1, 30, new[] { 2 }, new[] { 20 }, new[] { 1 }, w => reported = w);
-                See(h, () => reported != null);
+                h.Expect(() => reported != null);
                 Assert.True(reported.result.success, reported.error);
                 Assert.Equal(new[] { "1 won against 2", "2 lost against 1" }, History(h));
 

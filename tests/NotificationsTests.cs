@@ -43,7 +43,7 @@ namespace SolneVo.Tests
         {
             h.LogIn(username, password);
             h.Do("press main SwitchTo notifications");
-            Assert.True(h.Until(loaded), h.Player.Screen());
+            h.Expect(loaded);
         }
 
         [Fact]
@@ -87,14 +87,14 @@ namespace SolneVo.Tests
                 Assert.True(Notes.mainPendingSmartMatches[0].cancelBtn.interactable);
 
                 h.Do("press mainPendingSmartMatches0 Cancel");
-                Assert.True(h.Until(() => !Notes.mainPendingSmartMatches[0].gameObject.activeSelf), h.Player.Screen());
+                h.Expect(() => !Notes.mainPendingSmartMatches[0].gameObject.activeSelf);
                 Assert.Equal(TournamentStatus.Refunded, open.Status);
                 Assert.Equal(points + 60, s.FindMember(1).MatchPoints);
 
                 // An opponent turned up meanwhile: the server refuses, the player is told and may try again
                 taken.Players.Add(new SolneVoServer.Player { Mid = 3, FeePaid = true });
                 h.Do("press mainPendingSmartMatches1 Cancel");
-                Assert.True(h.Until(() => Harness.Message == "This match already has an opponent"), h.Player.Screen());
+                h.Expect(() => Harness.Message == "This match already has an opponent");
                 Assert.True(Notes.mainPendingSmartMatches[1].isActiveAndEnabled && Notes.mainPendingSmartMatches[1].cancelBtn.interactable);
             }
         }
@@ -112,7 +112,7 @@ namespace SolneVo.Tests
                 h.Do("press mainChallengeRequests0 RefuseChallenge");
                 h.Do("press mainChallengeRequests1 CancelChallenge");
                 h.Do("press mainFriendRequests0 Accept");
-                Assert.True(h.Until(() => Harness.Message == "Player Four is now your friend" && incoming.Status == 3 && outgoing.Status == 3), h.Player.Screen());
+                h.Expect(() => Harness.Message == "Player Four is now your friend" && incoming.Status == 3 && outgoing.Status == 3);
                 Assert.Equal(600 + 60, s.FindMember(3).MatchPoints); // the senders' fees given back
                 Assert.Equal(10 + 1, s.FindMember(1).FreePlayPoints);
                 Assert.True(s.AreFriends(1, 4));
@@ -207,7 +207,7 @@ namespace SolneVo.Tests
                 h.Do("press mainMatchResults1 Rematch");
                 Assert.True(Alerts.Instance.selectPrizeOffline.activeSelf);
                 h.Do("press Alerts SelectOfflinePrize 1");
-                Assert.True(h.Until(() => Alerts.Instance.offlinerequestSent.IsActive() && Notes.mainChallengeRequests[0].isActiveAndEnabled), h.Player.Screen());
+                h.Expect(() => Alerts.Instance.offlinerequestSent.IsActive() && Notes.mainChallengeRequests[0].isActiveAndEnabled);
                 Assert.StartsWith("Challenge Request sent to Player Three", Alerts.Instance.offlinerequestSent.text);
                 ChallengeRequestRecord sent = h.Web.State.ChallengeRequests.Single();
                 Assert.Equal(new[] { 1, 3, 1 }, new[] { sent.SenderMid, sent.CompetitorMid, sent.Prize });

@@ -26,16 +26,16 @@ namespace SolneVo.Tests
             {
                 h.LogIn("player1", "pass1");
                 h.Do("press SolneVo StartSinglePlayerMatch");
-                Eventually(h, () => Game.timeLeft.text == "Time: 4");
+                h.Expect(() => Game.timeLeft.text == "Time: 4");
                 h.Do("key Escape");
-                Eventually(h, () => Paused("Are you sure you want to quit?"));
+                h.Expect(() => Paused("Are you sure you want to quit?"));
                 h.Do("press game Tap");
                 h.Wait(2);
                 Assert.Equal(("Time: 4", "Score: 0"), (Game.timeLeft.text, Game.score.text));
 
                 h.Do("press Alerts ContinuePlaying");
                 Assert.False(Harness.Showing(Alerts.Instance.pauseMessage));
-                Eventually(h, () => Game.timeLeft.text == "Time: 3");
+                h.Expect(() => Game.timeLeft.text == "Time: 3");
 
                 // the game's own back button: Continue hands control back to it
                 bool continued = false;
@@ -45,9 +45,9 @@ namespace SolneVo.Tests
                 Assert.True(continued);
 
                 h.Do("key Escape");
-                Eventually(h, () => Harness.Showing(Alerts.Instance.pauseMessage));
+                h.Expect(() => Harness.Showing(Alerts.Instance.pauseMessage));
                 h.Do("press Alerts QuitMatch");
-                Eventually(h, () => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
+                h.Expect(() => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
             }
         }
 
@@ -61,13 +61,13 @@ namespace SolneVo.Tests
                 h.Do("press game Tap");
                 other.Do("press game Tap");
                 other.Do("press game Tap");
-                Eventually(h, () => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
+                h.Expect(() => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
                 h.Do("key Escape");
-                Eventually(h, () => Paused("Are you sure you want to quit? You will lose this match"));
+                h.Expect(() => Paused("Are you sure you want to quit? You will lose this match"));
                 h.Do("press Alerts QuitMatch");
-                Eventually(h, () => Placed("Forfeit!"));
-                Eventually(h, () => other.Screen().Contains("placed/cash: Congratulations! The other player forfeit the game so you win!"));
-                Eventually(h, () => h.Web.State.Tournaments.Single().Status == TournamentStatus.Decided);
+                h.Expect(() => Placed("Forfeit!"));
+                h.Expect(() => other.Screen().Contains("placed/cash: Congratulations! The other player forfeit the game so you win!"));
+                h.Expect(() => h.Web.State.Tournaments.Single().Status == TournamentStatus.Decided);
                 Assert.Equal(2, h.Web.State.Tournaments.Single().WinnerMid);
             }
         }
@@ -82,16 +82,16 @@ namespace SolneVo.Tests
                 CD_Manager.OnBack(null);
                 Assert.True(Paused("If you quit now you will cancel the match and get a refund"));
                 h.Do("press Alerts QuitMatch");
-                Eventually(h, () => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
 
                 StartMatch(h, other);
                 h.Do("press game Tap");
                 other.Do("press game Tap");
-                Eventually(h, () => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
+                h.Expect(() => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
                 CD_Manager.ForceError("The game lost its level data");
                 Assert.Equal("The game lost its level data", Harness.Message);
-                Eventually(h, () => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
-                Eventually(h, () => h.Web.State.Tournaments.Count == 2 && h.Web.State.Tournaments.All(t => t.Status == TournamentStatus.Refunded));
+                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => h.Web.State.Tournaments.Count == 2 && h.Web.State.Tournaments.All(t => t.Status == TournamentStatus.Refunded));
                 Assert.Equal((10, 10), (h.Web.State.FindMember(1).FreePlayPoints, h.Web.State.FindMember(2).FreePlayPoints));
             }
         }
@@ -107,11 +107,11 @@ namespace SolneVo.Tests
                 StartMatch(h, other);
                 h.Do("press game Tap");
                 other.Do("press game Tap");
-                Eventually(h, () => MultiplayerManager.CompetitorScore > 0);
+                h.Expect(() => MultiplayerManager.CompetitorScore > 0);
                 other.Do("press extendedMenu Logout");
                 // a timed match that ends long before its time is an error
-                Eventually(h, () => Placed("Error happened!\nFee Refunded"));
-                Eventually(h, () => h.Web.State.Tournaments.Single().Status == TournamentStatus.Refunded);
+                h.Expect(() => Placed("Error happened!\nFee Refunded"));
+                h.Expect(() => h.Web.State.Tournaments.Single().Status == TournamentStatus.Refunded);
             }
         }
     }

@@ -30,13 +30,13 @@ namespace SolneVo.Tests
                 h.Web.State.FindMember(2).Winnings = 30;
                 h.LogIn("player1", "pass1");
                 h.Do("press main SwitchTo rankings");
-                Assert.True(h.Until(() => Rows().Length == 2), h.Player.Screen());
+                h.Expect(() => Rows().Length == 2);
                 Assert.Equal(new[] { "Player Two $30", "Player One $25" }, Rows());
                 Assert.True(Rankings.prefabs[0].challengeButton.activeSelf && !Rankings.prefabs[1].challengeButton.activeSelf && Rankings.prefabs[1].you.activeSelf);
                 Assert.Equal("Player One $25", Own());
 
                 h.Do("press rankings OpenSubMenu Global");
-                Assert.True(h.Until(() => Rows().Length == 3), h.Player.Screen());
+                h.Expect(() => Rows().Length == 3);
                 Assert.Equal(new[] { "Player Two $30", "Player One $25", "Player Three $10" }, Rows());
             }
         }
@@ -49,9 +49,9 @@ namespace SolneVo.Tests
                 h.Web.State.FindMember(4).Winnings = 8;
                 h.LogIn("player5", "pass5");
                 h.Do("press main SwitchTo rankings");
-                Assert.True(h.Until(() => Rows().Length == 1), h.Player.Screen());
+                h.Expect(() => Rows().Length == 1);
                 h.Do("press rankings OpenSubMenu Global");
-                Assert.True(h.Until(() => Rows().Length == 3), h.Player.Screen());
+                h.Expect(() => Rows().Length == 3);
                 Assert.Equal(new[] { "Player One $25", "Player Three $10", "Player Four $8" }, Rows());
                 Assert.Equal("Player Five $5", Own());
                 Assert.True(Rankings.player.rankText.IsActive());
@@ -60,7 +60,7 @@ namespace SolneVo.Tests
                 h.Do("press prefabs1 OfflineChallenge");
                 Assert.True(Alerts.Instance.selectPrizeOffline.activeSelf);
                 h.Do("press Alerts SelectOfflinePrize 0");
-                Assert.True(h.Until(() => Alerts.Instance.offlinerequestSent.IsActive()), h.Player.Screen());
+                h.Expect(() => Alerts.Instance.offlinerequestSent.IsActive());
                 Assert.StartsWith("Challenge Request sent to Player Three", Alerts.Instance.offlinerequestSent.text);
                 ChallengeRequestRecord sent = h.Web.State.ChallengeRequests.Single();
                 Assert.Equal(new[] { 5, 3, 0 }, new[] { sent.SenderMid, sent.CompetitorMid, sent.Prize });
@@ -74,7 +74,7 @@ namespace SolneVo.Tests
             {
                 h.LogIn("player2", "pass2");
                 h.Do("press main SwitchTo rankings");
-                Assert.True(h.Until(() => Rankings.player.isActiveAndEnabled && Rows().Length == 1), h.Player.Screen());
+                h.Expect(() => Rankings.player.isActiveAndEnabled && Rows().Length == 1);
                 Assert.Equal(new[] { "Player One " }, Rows());
                 Assert.Equal("Player Two Not Ranked Yet", Own());
             }

@@ -17,11 +17,6 @@ namespace SolneVo.Tests
             get { return (DemoGame)MenuManager.Instance.game; }
         }
 
-        internal static void Eventually(Harness h, Func<bool> condition)
-        {
-            Assert.True(h.Until(condition), h.Player.Screen() + "\n" + (h.Other == null ? string.Empty : h.Other.Screen()));
-        }
-
         internal static SecondPlayer LogInBoth(Harness h, string other)
         {
             h.LogIn("player1", "pass1");
@@ -37,7 +32,7 @@ namespace SolneVo.Tests
 
         internal static void Challenge(Harness h, string mid, string name, int prize)
         {
-            Eventually(h, () => InLobby(mid));
+            h.Expect(() => InLobby(mid));
             h.Do("press lobby ChallengeFriend " + mid + " \"" + name + "\" false");
             h.Do("press Alerts SelectOnlinePrize " + prize);
         }
@@ -45,9 +40,9 @@ namespace SolneVo.Tests
         internal static void StartMatch(Harness h, SecondPlayer other)
         {
             Challenge(h, "2", "Player Two", 0);
-            Eventually(h, () => other.Screen().Contains("requestReceivedMsgPopup"));
+            h.Expect(() => other.Screen().Contains("requestReceivedMsgPopup"));
             other.Do("press Alerts AcceptOnlineChallenge");
-            Eventually(h, () => Game.timeLeft.text.StartsWith("Time") && other.Screen().Contains("game/timeLeft: Time"));
+            h.Expect(() => Game.timeLeft.text.StartsWith("Time") && other.Screen().Contains("game/timeLeft: Time"));
         }
 
         internal static bool Placed(string cash)
@@ -75,7 +70,7 @@ namespace SolneVo.Tests
                 h.Do("press game Tap");
                 h.Do("press game Tap");
                 other.Do("press game Tap");
-                Assert.True(h.Until(() => PlacedMenu.Instance.isActiveAndEnabled && PlacedMenu.Instance.cash.text == "Practice Won!"), h.Player.Screen());
+                h.Expect(() => PlacedMenu.Instance.isActiveAndEnabled && PlacedMenu.Instance.cash.text == "Practice Won!");
                 Assert.True(h.Until(() => other.Screen().Contains("placed")), other.Screen());
             }
         }
@@ -88,36 +83,36 @@ namespace SolneVo.Tests
                 SecondPlayer other = LogInBoth(h, "player3");
                 MultiplayerManager.Instance.pingTime = 0.02f; // the lag ping also falls due while the match starts
                 Challenge(h, "3", "Player Three", 0);
-                Eventually(h, () => other.Screen().Contains("You received Practice Challenge Request by Player One"));
+                h.Expect(() => other.Screen().Contains("You received Practice Challenge Request by Player One"));
                 other.Do("press Alerts CounterOnlineChallenge");
                 other.Do("press Alerts SelectOnlinePrize 1");
-                Eventually(h, () => Harness.Showing(Alerts.Instance.requestReceivedMsg));
+                h.Expect(() => Harness.Showing(Alerts.Instance.requestReceivedMsg));
                 Assert.Equal("You received $1 Challenge Request by Player Three", Alerts.Instance.requestReceivedMsg.text);
                 h.Do("press Alerts AcceptOnlineChallenge");
-                Eventually(h, () => Game.timeLeft.text.StartsWith("Time") && other.Screen().Contains("game/timeLeft: Time"));
+                h.Expect(() => Game.timeLeft.text.StartsWith("Time") && other.Screen().Contains("game/timeLeft: Time"));
 
                 // live: the tap's custom update, then the game's score update, show on the other's game
                 h.Do("press game Tap");
                 h.Do("press game Tap");
-                Eventually(h, () => other.Screen().Contains("game/competitorScore: Player One tapped: " + MultiplayerManager.PlayerScore));
+                h.Expect(() => other.Screen().Contains("game/competitorScore: Player One tapped: " + MultiplayerManager.PlayerScore));
                 CD_Manager.GameUpdate(MultiplayerManager.PlayerScore, false);
-                Eventually(h, () => other.Screen().Contains("game/competitorScore: Player One: " + MultiplayerManager.PlayerScore));
+                h.Expect(() => other.Screen().Contains("game/competitorScore: Player One: " + MultiplayerManager.PlayerScore));
                 other.Do("press game Tap");
-                Eventually(h, () => MultiplayerManager.CompetitorScore > 0 && Game.competitorScore.text == "Player Three tapped: " + MultiplayerManager.CompetitorScore);
+                h.Expect(() => MultiplayerManager.CompetitorScore > 0 && Game.competitorScore.text == "Player Three tapped: " + MultiplayerManager.CompetitorScore);
                 string mine = MultiplayerManager.PlayerScore.ToString(), theirs = MultiplayerManager.CompetitorScore.ToString();
 
-                Eventually(h, () => Placed("Cash Won: $1.00") && other.Screen().Contains("placed/playerScore: " + theirs));
+                h.Expect(() => Placed("Cash Won: $1.00") && other.Screen().Contains("placed/playerScore: " + theirs));
                 Assert.Equal((mine, theirs), (PlacedMenu.Instance.playerScore.text, PlacedMenu.Instance.competitorScore.text));
                 Assert.Contains("placed/competitorScore: " + mine, other.Screen());
                 Tournament t = h.Web.State.Tournaments.Single();
-                Eventually(h, () => t.Status == TournamentStatus.Decided);
+                h.Expect(() => t.Status == TournamentStatus.Decided);
                 Member one = h.Web.State.FindMember(1), three = h.Web.State.FindMember(3);
                 Assert.Equal((1, 1, 1140, 26, 540, 10), (t.Prize, t.WinnerMid, one.MatchPoints, one.Winnings, three.MatchPoints, three.Winnings));
 
-                Eventually(h, () => InLobby("3"));
+                h.Expect(() => InLobby("3"));
                 h.Do("press placed OnPlayAgain");
                 h.Do("press Alerts SelectOnlinePrize 1");
-                Eventually(h, () => other.Screen().Contains("You received $1 Challenge Request by Player One"));
+                h.Expect(() => other.Screen().Contains("You received $1 Challenge Request by Player One"));
             }
         }
 
@@ -128,20 +123,20 @@ namespace SolneVo.Tests
             {
                 SecondPlayer other = LogInBoth(h, "player2");
                 Challenge(h, "2", "Player Two", 0);
-                Eventually(h, () => other.Screen().Contains("requestReceivedMsgPopup"));
+                h.Expect(() => other.Screen().Contains("requestReceivedMsgPopup"));
                 other.Do("press Alerts RefuseOnlineChallenge");
-                Eventually(h, () => Harness.Showing(Alerts.Instance.requestDeclinedMsg));
+                h.Expect(() => Harness.Showing(Alerts.Instance.requestDeclinedMsg));
                 Assert.Equal("Player Two declined your challenge", Alerts.Instance.requestDeclinedMsg.text);
                 h.Do("press Alerts ClosePopup requestDeclinedMsgPopup");
 
                 Challenge(h, "2", "Player Two", 0);
-                Eventually(h, () => other.Screen().Contains("requestReceivedMsgPopup"));
+                h.Expect(() => other.Screen().Contains("requestReceivedMsgPopup"));
                 h.Do("press Alerts CancelOnlineRequest");
-                Eventually(h, () => !other.Screen().Contains("requestReceivedMsgPopup"));
+                h.Expect(() => !other.Screen().Contains("requestReceivedMsgPopup"));
 
                 // player2 is in region 1: no money matches
                 Challenge(h, "2", "Player Two", 1);
-                Eventually(h, () => Harness.Message == "Player Two does not currently have enough Match Points.");
+                h.Expect(() => Harness.Message == "Player Two does not currently have enough Match Points.");
                 Assert.DoesNotContain("requestReceivedMsgPopup", other.Screen());
                 Assert.Empty(h.Web.State.Tournaments);
             }
@@ -158,17 +153,17 @@ namespace SolneVo.Tests
                 other.Settings("matchSeconds", 60);
                 StartMatch(h, other);
                 CD_Manager.CustomUpdateNonScoreGame(new Dictionary<string, object> { { "taps", 7 } }, MatchResultStatus.StillPlaying);
-                Eventually(h, () => other.Screen().Contains("game/competitorScore: Player One tapped: 7"));
+                h.Expect(() => other.Screen().Contains("game/competitorScore: Player One tapped: 7"));
                 CD_Manager.CustomUpdateNonScoreGame(null, MatchResultStatus.PlayerWon);
-                Eventually(h, () => Placed("Practice Won!") && other.Screen().StartsWith("menus: placed"));
+                h.Expect(() => Placed("Practice Won!") && other.Screen().StartsWith("menus: placed"));
                 Assert.DoesNotContain("placed/cash", other.Screen());
-                Eventually(h, () => h.Web.State.Tournaments[0].Status == TournamentStatus.Decided);
+                h.Expect(() => h.Web.State.Tournaments[0].Status == TournamentStatus.Decided);
                 Assert.Equal(1, h.Web.State.Tournaments[0].WinnerMid);
 
                 StartMatch(h, other);
                 CD_Manager.CustomUpdateNonScoreGame(null, MatchResultStatus.Draw);
-                Eventually(h, () => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
-                Eventually(h, () => h.Web.State.Tournaments[1].Status == TournamentStatus.Refunded);
+                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => h.Web.State.Tournaments[1].Status == TournamentStatus.Refunded);
                 Assert.Equal((9, 9), (h.Web.State.FindMember(1).FreePlayPoints, h.Web.State.FindMember(2).FreePlayPoints));
             }
         }
@@ -186,7 +181,7 @@ namespace SolneVo.Tests
             {
                 SecondPlayer other = LogInBoth(h, "player3");
                 h.Do("press main SwitchTo lobby");
-                Eventually(h, () => Row(LobbyMenu.Instance.globalPlayerRows) == "Player Three");
+                h.Expect(() => Row(LobbyMenu.Instance.globalPlayerRows) == "Player Three");
                 Assert.Null(Row(LobbyMenu.Instance.friendRows));
                 Assert.False(SDK_Manager.Instance.fxSource.isPlaying);
 
@@ -194,20 +189,20 @@ namespace SolneVo.Tests
                 using (SecondPlayer friend = new SecondPlayer(h.Args("friend")))
                 {
                     Func<Func<bool>, Func<bool>> stepping = condition => () => { friend.Step(0.02f); return condition(); };
-                    Eventually(h, stepping(() => friend.Screen().StartsWith("menus: login")));
+                    h.Expect(stepping(() => friend.Screen().StartsWith("menus: login")));
                     friend.Do("type username player2");
                     friend.Do("type password pass2");
                     friend.Do("press login OnLogin");
-                    Eventually(h, stepping(() => Row(LobbyMenu.Instance.friendRows) == "Player Two"));
+                    h.Expect(stepping(() => Row(LobbyMenu.Instance.friendRows) == "Player Two"));
                     Assert.True(SDK_Manager.Instance.fxSource.isPlaying);
                     Assert.Equal("Player Three", Row(LobbyMenu.Instance.globalPlayerRows));
                     friend.Do("press extendedMenu Logout");
-                    Eventually(h, stepping(() => Row(LobbyMenu.Instance.friendRows) == null));
+                    h.Expect(stepping(() => Row(LobbyMenu.Instance.friendRows) == null));
                 }
 
                 h.Do("press extendedMenu ToggleChampionship");
                 other.Do("press extendedMenu ToggleChampionship");
-                Eventually(h, () => SDK_Manager.Instance.region == 1 && Row(LobbyMenu.Instance.championRows) == "Player Three");
+                h.Expect(() => SDK_Manager.Instance.region == 1 && Row(LobbyMenu.Instance.championRows) == "Player Three");
                 Assert.Null(Row(LobbyMenu.Instance.globalPlayerRows));
             }
         }

@@ -26,7 +26,7 @@ namespace SolneVo.Tests
                 client.GetAsync(h.Web.Url + "ref/" + mid).Result.EnsureSuccessStatusCode();
             }
             h.Start();
-            Assert.True(h.Until(() => On("register")), h.Player.Screen());
+            h.Expect(() => On("register"));
         }
 
         static string DeadServer()
@@ -47,7 +47,7 @@ namespace SolneVo.Tests
                 string sid = SDK_Manager.Instance.sessionID;
 
                 h.Start();
-                Assert.True(h.Until(() => SDK_Manager.Instance.isLoggedIn && On("main")), h.Player.Screen());
+                h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(sid, SDK_Manager.Instance.sessionID);
                 Assert.Equal("Player One", BottomBarScript.Instance.memberName.text);
                 Assert.Single(h.Logs, line => line.StartsWith("Login: "));
@@ -61,13 +61,13 @@ namespace SolneVo.Tests
             {
                 h.Web.State.MostRecentVersion = "1.1";
                 h.Start();
-                Assert.True(h.Until(() => Harness.Message == "A new version of SolneVo is available" && On("login")), h.Player.Screen());
+                h.Expect(() => Harness.Message == "A new version of SolneVo is available" && On("login"));
                 h.Do("press Alerts CloseGenericMessage");
                 Assert.DoesNotContain(h.Logs, line => line.StartsWith("Application.OpenURL"));
 
                 h.Web.State.EarliestAllowedVersion = "1.0.1";
                 h.Start();
-                Assert.True(h.Until(() => Harness.Message == "This version of SolneVo is no longer supported, please update the game"), h.Player.Screen());
+                h.Expect(() => Harness.Message == "This version of SolneVo is no longer supported, please update the game");
                 h.Do("press Alerts CloseGenericMessage");
                 Assert.Contains("Application.OpenURL: market://details?id=com.solnevo.game", h.Logs);
             }
@@ -89,7 +89,7 @@ namespace SolneVo.Tests
                 Assert.Equal(500, player.GamePoints);
 
                 h.Start();
-                Assert.True(h.Until(() => player.GamePoints == 507 && SDK_Manager.Instance.isLoggedIn), h.Player.Screen());
+                h.Expect(() => player.GamePoints == 507 && SDK_Manager.Instance.isLoggedIn);
                 Assert.False(ObscuredPrefs.HasKey("MissedApiCalls"));
             }
         }
@@ -109,13 +109,13 @@ namespace SolneVo.Tests
                 h.Do("type emailInput new@example.com");
                 h.Do("type passwordInput secret");
                 h.Do("press register OnRegister");
-                Assert.True(h.Until(() => Harness.Message == Thanks), h.Player.Screen());
+                h.Expect(() => Harness.Message == Thanks);
 
                 Member member = h.Web.State.Members.Single(m => m.Email == "new@example.com");
                 Assert.Equal("New Player", member.Name);
                 Assert.True(h.Web.State.AreFriends(1, member.Mid));
                 h.Do("press Alerts CloseGenericMessage");
-                Assert.True(h.Until(() => SDK_Manager.Instance.isLoggedIn && On("main")), h.Player.Screen());
+                h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(member.Mid, SDK_Manager.Instance.memberID);
                 Assert.Equal(h.Web.State.Sessions.Single(s => s.Mid == member.Mid).Sid, ObscuredPrefs.GetString("SessionID"));
             }
@@ -146,7 +146,7 @@ namespace SolneVo.Tests
                 h.Do("type emailInput player2@example.com");
                 h.Do("type passwordInput secret");
                 h.Do("press register OnRegister");
-                Assert.True(h.Until(() => Harness.Message == "This email is already registered"), h.Player.Screen());
+                h.Expect(() => Harness.Message == "This email is already registered");
                 Assert.Equal(members, h.Web.State.Members.Count);
                 Assert.True(On("register") && !SDK_Manager.Instance.isLoggedIn);
             }
@@ -162,11 +162,11 @@ namespace SolneVo.Tests
                 Assert.True(h.Until(() => h.Logs.Contains("Twitter request token received")));
 
                 h.Do("press register OnFacebookRegister");
-                Assert.True(h.Until(() => Harness.Message == Thanks), h.Player.Screen());
+                h.Expect(() => Harness.Message == Thanks);
                 Member member = h.Web.State.Members.Single(m => m.FacebookToken != null);
                 Assert.True(h.Web.State.AreFriends(1, member.Mid));
                 h.Do("press Alerts CloseGenericMessage");
-                Assert.True(h.Until(() => SDK_Manager.Instance.isLoggedIn && On("main")), h.Player.Screen());
+                h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(member.Mid, SDK_Manager.Instance.memberID);
             }
         }
@@ -177,16 +177,16 @@ namespace SolneVo.Tests
             using (Harness h = new Harness())
             {
                 h.Start();
-                Assert.True(h.Until(() => On("login")), h.Player.Screen());
+                h.Expect(() => On("login"));
                 h.Do("press SolneVo ReceiveSid invalid");
-                Assert.True(h.Until(() => Harness.Message == "Invalid session"), h.Player.Screen());
+                h.Expect(() => Harness.Message == "Invalid session");
                 Assert.True(On("login"));
                 Assert.False(ObscuredPrefs.HasKey("SessionID"));
                 h.Do("press Alerts CloseGenericMessage");
 
                 string sid = h.Web.State.StartSession(h.Web.State.FindMember(3)).Sid;
                 h.Do("press SolneVo ReceiveSid " + sid);
-                Assert.True(h.Until(() => SDK_Manager.Instance.isLoggedIn && On("main")), h.Player.Screen());
+                h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(3, SDK_Manager.Instance.memberID);
                 Assert.Equal(sid, ObscuredPrefs.GetString("SessionID"));
             }
@@ -234,10 +234,10 @@ namespace SolneVo.Tests
             using (Harness h = new Harness())
             {
                 h.LogIn("player1", "pass1");
-                Assert.True(h.Until(() => MultiplayerManager.Instance.IsConnected && h.Web.State.Devices.Any(d => d.Mid == 1 && d.Active)), h.Player.Screen());
+                h.Expect(() => MultiplayerManager.Instance.IsConnected && h.Web.State.Devices.Any(d => d.Mid == 1 && d.Active));
 
                 h.Do("press extendedMenu Logout");
-                Assert.True(h.Until(() => !h.Web.State.Sessions.Any() && !h.Web.State.Devices.Any(d => d.Active)), h.Player.Screen());
+                h.Expect(() => !h.Web.State.Sessions.Any() && !h.Web.State.Devices.Any(d => d.Active));
                 Assert.True(On("login") && !SDK_Manager.Instance.isLoggedIn);
                 Assert.False(MultiplayerManager.Instance.IsConnected);
                 Assert.False(BottomBarScript.Instance.gameObject.activeInHierarchy || TopBarScript.Instance.gameObject.activeInHierarchy);
