@@ -108,6 +108,12 @@ namespace SolneVo.Tests
             return text.IsActive();
         }
 
+        // The result screen shows this text
+        public static bool Placed(string cash)
+        {
+            return PlacedMenu.Instance.isActiveAndEnabled && Showing(PlacedMenu.Instance.cash) && PlacedMenu.Instance.cash.text == cash;
+        }
+
         public static string Message
         {
             get { return Alerts.Instance.genericMessage.IsActive() ? Alerts.Instance.genericMessage.text : null; }

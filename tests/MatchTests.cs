@@ -27,7 +27,6 @@ namespace SolneVo.Tests
 
         static bool Playing() => Game.isActiveAndEnabled && Game.timeLeft.text.StartsWith("Time:");
 
-        static bool Placed(string cash) => PlacedMenu.Instance.isActiveAndEnabled && PlacedMenu.Instance.cash.text == cash;
 
         [Fact]
         public void SinglePlayerMatchPlaysToItsEndMenuWithoutAFee()
@@ -65,7 +64,7 @@ namespace SolneVo.Tests
                 Assert.Equal("1140 MP, 10 FP", Points(h, 1));
                 h.Do("press game Tap");
                 h.Do("press game Tap");
-                h.Expect(() => Placed("Score posted, you\nwill get matched later") && Web(h, s => t.Players[0].Score.HasValue));
+                h.Expect(() => Harness.Placed("Score posted, you\nwill get matched later") && Web(h, s => t.Players[0].Score.HasValue));
                 Assert.Equal(PlacedMenu.Instance.playerScore.text, Web(h, s => t.Players[0].Score.ToString()));
 
                 // on the same seed the second player's one tap scores less than two
@@ -98,7 +97,7 @@ namespace SolneVo.Tests
                 h.Do("press SolneVo OnSmartChallenge 0");
                 h.Expect(Playing);
                 Assert.Equal("1200 MP, 9 FP", Points(h, 1));
-                h.Expect(() => Placed("Error happened!\nFee Refunded"));
+                h.Expect(() => Harness.Placed("Error happened!\nFee Refunded"));
                 h.Expect(() => Web(h, s => s.Tournaments.Single().Status == TournamentStatus.Refunded));
                 Assert.Equal("1200 MP, 10 FP", Points(h, 1));
             }
@@ -135,7 +134,7 @@ namespace SolneVo.Tests
                 h.Expect(Playing);
                 h.Do("press game Tap");
                 h.Do("press game Tap");
-                h.Expect(() => Placed("Score posted, Challenging player2") && Web(h, s => r.Status == 4));
+                h.Expect(() => Harness.Placed("Score posted, Challenging player2") && Web(h, s => r.Status == 4));
                 Assert.Equal(1, r.WinnerMid);
                 Assert.Equal(new[] { "1 won against 2", "2 lost against 1" }, History(h));
             }
@@ -201,7 +200,7 @@ namespace SolneVo.Tests
                 h.Expect(() => MultiplayerManager.CompetitorScore > 3);
                 Assert.Equal(TournamentStatus.Open, Web(h, s => t.Status));
 
-                h.Expect(() => Placed("Practice Won!") && Web(h, s => t.Status == TournamentStatus.Decided));
+                h.Expect(() => Harness.Placed("Practice Won!") && Web(h, s => t.Status == TournamentStatus.Decided));
                 Assert.Equal(1, t.WinnerMid);
                 Assert.Equal(PlacedMenu.Instance.competitorScore.text, Web(h, s => t.Find(101).Score.ToString()));
                 Assert.Equal(new[] { "1 won against 101" }, History(h));

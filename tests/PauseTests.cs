@@ -65,7 +65,7 @@ namespace SolneVo.Tests
                 h.Do("key Escape");
                 h.Expect(() => Paused("Are you sure you want to quit? You will lose this match"));
                 h.Do("press Alerts QuitMatch");
-                h.Expect(() => Placed("Forfeit!"));
+                h.Expect(() => Harness.Placed("Forfeit!"));
                 h.Expect(() => other.Screen().Contains("placed/cash: Congratulations! The other player forfeit the game so you win!"));
                 h.Expect(() => h.Web.State.Tournaments.Single().Status == TournamentStatus.Decided);
                 Assert.Equal(2, h.Web.State.Tournaments.Single().WinnerMid);
@@ -82,7 +82,7 @@ namespace SolneVo.Tests
                 CD_Manager.OnBack(null);
                 Assert.True(Paused("If you quit now you will cancel the match and get a refund"));
                 h.Do("press Alerts QuitMatch");
-                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => Harness.Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
 
                 StartMatch(h, other);
                 h.Do("press game Tap");
@@ -90,7 +90,7 @@ namespace SolneVo.Tests
                 h.Expect(() => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
                 CD_Manager.ForceError("The game lost its level data");
                 Assert.Equal("The game lost its level data", Harness.Message);
-                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => Harness.Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
                 h.Expect(() => h.Web.State.Tournaments.Count == 2 && h.Web.State.Tournaments.All(t => t.Status == TournamentStatus.Refunded));
                 Assert.Equal((10, 10), (h.Web.State.FindMember(1).FreePlayPoints, h.Web.State.FindMember(2).FreePlayPoints));
             }
@@ -110,7 +110,7 @@ namespace SolneVo.Tests
                 h.Expect(() => MultiplayerManager.CompetitorScore > 0);
                 other.Do("press extendedMenu Logout");
                 // a timed match that ends long before its time is an error
-                h.Expect(() => Placed("Error happened!\nFee Refunded"));
+                h.Expect(() => Harness.Placed("Error happened!\nFee Refunded"));
                 h.Expect(() => h.Web.State.Tournaments.Single().Status == TournamentStatus.Refunded);
             }
         }

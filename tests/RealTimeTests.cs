@@ -45,11 +45,6 @@ namespace SolneVo.Tests
             h.Expect(() => Game.timeLeft.text.StartsWith("Time") && other.Screen().Contains("game/timeLeft: Time"));
         }
 
-        internal static bool Placed(string cash)
-        {
-            return PlacedMenu.Instance.isActiveAndEnabled && Harness.Showing(PlacedMenu.Instance.cash) && PlacedMenu.Instance.cash.text == cash;
-        }
-
         [Fact]
         public void ChallengedOnlineFriendAcceptsAndTheHigherScoreWins()
         {
@@ -101,7 +96,7 @@ namespace SolneVo.Tests
                 h.Expect(() => MultiplayerManager.CompetitorScore > 0 && Game.competitorScore.text == "Player Three tapped: " + MultiplayerManager.CompetitorScore);
                 string mine = MultiplayerManager.PlayerScore.ToString(), theirs = MultiplayerManager.CompetitorScore.ToString();
 
-                h.Expect(() => Placed("Cash Won: $1.00") && other.Screen().Contains("placed/playerScore: " + theirs));
+                h.Expect(() => Harness.Placed("Cash Won: $1.00") && other.Screen().Contains("placed/playerScore: " + theirs));
                 Assert.Equal((mine, theirs), (PlacedMenu.Instance.playerScore.text, PlacedMenu.Instance.competitorScore.text));
                 Assert.Contains("placed/competitorScore: " + mine, other.Screen());
                 Tournament t = h.Web.State.Tournaments.Single();
@@ -155,14 +150,14 @@ namespace SolneVo.Tests
                 CD_Manager.CustomUpdateNonScoreGame(new Dictionary<string, object> { { "taps", 7 } }, MatchResultStatus.StillPlaying);
                 h.Expect(() => other.Screen().Contains("game/competitorScore: Player One tapped: 7"));
                 CD_Manager.CustomUpdateNonScoreGame(null, MatchResultStatus.PlayerWon);
-                h.Expect(() => Placed("Practice Won!") && other.Screen().StartsWith("menus: placed"));
+                h.Expect(() => Harness.Placed("Practice Won!") && other.Screen().StartsWith("menus: placed"));
                 Assert.DoesNotContain("placed/cash", other.Screen());
                 h.Expect(() => h.Web.State.Tournaments[0].Status == TournamentStatus.Decided);
                 Assert.Equal(1, h.Web.State.Tournaments[0].WinnerMid);
 
                 StartMatch(h, other);
                 CD_Manager.CustomUpdateNonScoreGame(null, MatchResultStatus.Draw);
-                h.Expect(() => Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
+                h.Expect(() => Harness.Placed("Error happened!\nFee Refunded") && other.Screen().Contains("placed/cash: Error happened! Fee Refunded"));
                 h.Expect(() => h.Web.State.Tournaments[1].Status == TournamentStatus.Refunded);
                 Assert.Equal((9, 9), (h.Web.State.FindMember(1).FreePlayPoints, h.Web.State.FindMember(2).FreePlayPoints));
             }
