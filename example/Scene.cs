@@ -26,8 +26,9 @@ namespace SolneVo.Example
         // Texts shown in a popup panel of their own, and objects the scene keeps hidden until the SDK opens them
         static readonly string[] popupTexts = { "requestSentMsg", "requestReceivedMsg", "requestDeclinedMsg", "cantSendRequestMsg",
             "offlinerequestSent", "genericMessage", "pauseMessage", "needMoreMatchPoints", "needMoreFreePoints", "notification" };
-        static readonly string[] hidden = { "selectPrize", "selectPrizeOffline", "cantLogin", "competitorNoLongerAvailable", "adReward",
-            "yes_no_gameObject", "loading", "detailedMatchResult", "expandedView", "themes", "shareTheLove" };
+        static readonly string[] hiddenPopups = { "selectPrize", "selectPrizeOffline", "cantLogin", "competitorNoLongerAvailable", "adReward",
+            "yes_no_gameObject", "loading", "detailedMatchResult" };
+        static readonly string[] hidden = hiddenPopups.Concat(new[] { "expandedView", "themes", "shareTheLove" }).ToArray();
         static readonly string[] yesNoParts = { "yes_no_text", "yesButton", "noButton", "continuePlayingButton", "quitButton" };
         // This single game's scene has no game selection or tutorial menu
         static readonly string[] absent = { "gameTutorial", "gameSelection" };
@@ -38,8 +39,7 @@ namespace SolneVo.Example
             { "rankings", new[] { "Friends", "Global" } },
         };
 
-        public static readonly string[] Popups = popupTexts.Select(name => name + "Popup")
-            .Concat(new[] { "selectPrize", "selectPrizeOffline", "cantLogin", "competitorNoLongerAvailable", "adReward", "yes_no_gameObject", "detailedMatchResult", "loading" }).ToArray();
+        public static readonly string[] Popups = popupTexts.Select(name => name + "Popup").Concat(hiddenPopups).ToArray();
 
         readonly Dictionary<string, GameObject> named = new Dictionary<string, GameObject>();
         readonly Sprite blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
