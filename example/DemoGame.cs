@@ -92,4 +92,16 @@ namespace SolneVo.Example
             paused = pause;
         }
     }
+
+    // The game's own end menu after a single-player match (MenuManager.singlePlayerEnd): the final score
+    public class DemoGameEnd : Menu
+    {
+        public Text finalScore;
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            finalScore.text = "Final score: " + CD_Manager.PlayerScore;
+        }
+    }
 }

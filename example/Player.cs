@@ -31,8 +31,12 @@ namespace SolneVo.Example
                     case "--data": options.dataFolder = value; break;
                     case "--server": options.server = value; break;
                     case "--smartfox":
-                        options.smartFoxHost = value.Split(':')[0];
-                        options.smartFoxPort = int.Parse(value.Split(':')[1]);
+                        string[] address = value.Split(':');
+                        if (address.Length != 2 || !int.TryParse(address[1], out options.smartFoxPort))
+                        {
+                            throw new ArgumentException(Usage);
+                        }
+                        options.smartFoxHost = address[0];
                         break;
                     case "--debug": options.debug = value == "on"; break;
                     default: throw new ArgumentException(Usage);

@@ -38,6 +38,15 @@ namespace SolneVo.Example
             { "friends", new[] { "List", "Add", "Requests", "Incoming", "Outgoing", "PUBLIC DISPLAY NAME", "USERNAME", "EMAIL" } },
             { "rankings", new[] { "Friends", "Global" } },
         };
+        // A menu's list rows (and lists) stand under the object that the menu shows and hides them by
+        static readonly Dictionary<string, string> listParents = new Dictionary<string, string>
+        {
+            { "friends/friends", "friendsListTab" }, { "friends/requests", "requeststab" },
+            { "notifications/parentCompletedMatches", "main" }, { "notifications/mainMatchResults", "main/parentCompletedMatches" },
+            { "notifications/parentChallengeRequests", "main" }, { "notifications/mainChallengeRequests", "main/parentChallengeRequests" },
+            { "notifications/parentFriendRequests", "main" }, { "notifications/mainFriendRequests", "main/parentFriendRequests" },
+            { "notifications/parentPendingSmartMatches", "main" }, { "notifications/mainPendingSmartMatches", "main/parentPendingSmartMatches" },
+        };
 
         public static readonly string[] Popups = popupTexts.Select(name => name + "Popup").Concat(hiddenPopups).ToArray();
 
@@ -60,7 +69,7 @@ namespace SolneVo.Example
             Add("loading", canvas, typeof(Image), typeof(AnimatedSprite));
             Add("MenuManager", null, typeof(MenuManager));
             Type[] menus = { typeof(Menu), typeof(LobbyMenu), typeof(DemoGame), typeof(PlacedMenu), typeof(Menu), typeof(LoginMenu),
-                typeof(FriendsMenu), typeof(Menu), typeof(RankingsMenu), typeof(ExtendedMenu), typeof(NotificationsMenu_CD), typeof(Menu), typeof(RegisterMenu) };
+                typeof(FriendsMenu), typeof(Menu), typeof(RankingsMenu), typeof(ExtendedMenu), typeof(NotificationsMenu_CD), typeof(DemoGameEnd), typeof(RegisterMenu) };
             string[] menuFields = { "tiers", "lobby", "game", "placed", "main", "login", "friends", "store", "rankings", "extendedMenu", "notifications", "singlePlayerEnd", "register" };
             for (int i = 0; i < menus.Length; i++)
             {
@@ -94,7 +103,7 @@ namespace SolneVo.Example
             settings.espServer = options.server + "/remote-endpoint.php";
             settings.pushServer = options.server + "/json/1.3/createMessage";
             settings.debugMode = options.debug;
-            settings.aiEnabled = settings.adsEnabled = settings.pushNotificationsEnabled = settings.recordMatches.gif = true;
+            settings.aiEnabled = settings.adsEnabled = settings.pushNotificationsEnabled = settings.recordMatches.gif = settings.allowESP = true;
             settings.pushwooshApp = "SOLNEVO-EXAMPLE";
             settings.pushwooshAuth = "example-auth-token";
             MultiplayerManager multiplayer = solneVo.GetComponent<MultiplayerManager>();
@@ -267,7 +276,12 @@ namespace SolneVo.Example
         GameObject Child(string name, GameObject owner, params Type[] components)
         {
             GameObject parent = owner;
-            if (yesNoParts.Contains(name))
+            string list;
+            if (listParents.TryGetValue(owner.name + "/" + name.TrimEnd("0123456789".ToCharArray()), out list))
+            {
+                parent = owner.transform.Find(list)?.gameObject ?? Child(list.Split('/').Last(), owner);
+            }
+            else if (yesNoParts.Contains(name))
             {
                 parent = Find("yes_no_gameObject", null, owner) ?? Child("yes_no_gameObject", owner);
             }

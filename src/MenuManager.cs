@@ -76,6 +76,7 @@ namespace SolneVo
 			menusWithoutBars.Add(login);
 			menusWithoutBars.Add(register);
 			
+			activeMenu = null;
 			SwitchTo(main);
         }
 

@@ -520,7 +520,7 @@ namespace SolneVo
 			SDK_Manager.Instance.currentPrizeValue = int.Parse(challengeRequest.prize);
 			if(SDK_Manager.Instance.settings.pushNotificationsEnabled)
 			{
-				SDK_Manager.Instance.GetComponent<GetPushwooshHwids>().Execute(challengeRequest.mid, (error, success, active, inactive) =>
+				SDK_Manager.Instance.GetComponent<GetPushwooshHwids>().Execute(iAmReceiver ? challengeRequest.mid : challengeRequest.competitorMid, (error, success, active, inactive) =>
 				{
 					if (!String.IsNullOrEmpty(error))
 					{

@@ -92,7 +92,7 @@ namespace SolneVo
 
 			if (MultiplayerManager.RealTimeMatch) // Real time match
 				RealTimeMatch ();
-			else
+			else if (!aiPlayer || MultiplayerManager.AiPlayer) // unless an AI match's result joined the lobby already
 				MultiplayerManager.Instance.JoinLobbyDelayed ();
 		}
 
@@ -510,7 +510,7 @@ namespace SolneVo
 			{
 				if (offlineChallenge && SDK_Manager.Instance.settings.pushNotificationsEnabled && matchedMemberActiveHWIDs.Length > 0)
 				{
-					string titleInvite = compNamePlayAgain + " ";
+					string titleInvite = SDK_Manager.Instance.memberName + " ";
 					titleInvite += playerSentOfflineChallenge ? "finished the " : "accepted your ";
 					if (SDK_Manager.Instance.currentPrizeValue > 0)
 						titleInvite += "$" + SDK_Manager.Instance.currentPrizeValue + " match";

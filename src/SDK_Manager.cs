@@ -216,6 +216,8 @@ namespace SolneVo
 
         public void ReceiveSid(string sid)
         {
+            // a player logged in before is no longer in the lobby
+            MultiplayerManager.Instance.DisconnectSmartFox(false);
             sessionID = sid;
             ObscuredPrefs.SetString("SessionID", sid);
             CheckRegion();

@@ -95,7 +95,6 @@ namespace SolneVo.Tests
         {
             using (Harness h = new Harness())
             {
-                h.Start(settings => settings.allowESP = true);
                 h.LogIn("player1", "pass1");
                 h.Expect(() => Extended.shareLeadersOnly.All(go => go.activeSelf));
 

@@ -20,10 +20,10 @@ namespace SolneVo.Tests
             return t.IsActive() ? t.text : null;
         }
 
-        // The names the visible rows of a menu show ("friends" rows friends0..7, "requests" rows requests0..2...)
-        static string Rows(string menu, string row, string nameText)
+        // The names the visible rows of a list show ("friendsListTab" rows friends0..7, "requeststab" rows requests0..2...)
+        static string Rows(string list, string row, string nameText)
         {
-            return string.Join(", ", Engine.AllObjects().Where(r => System.Text.RegularExpressions.Regex.IsMatch(r.name, "^" + row + "[0-9]+$") && r.transform.parent != null && r.transform.parent.name == menu && r.activeInHierarchy)
+            return string.Join(", ", Engine.AllObjects().Where(r => System.Text.RegularExpressions.Regex.IsMatch(r.name, "^" + row + "[0-9]+$") && r.transform.parent != null && r.transform.parent.name == list && r.activeInHierarchy)
                 .Select(r => Obj(r.name, nameText).GetComponent<Text>().text));
         }
 
@@ -42,7 +42,7 @@ namespace SolneVo.Tests
 
         static string Friends
         {
-            get { return Rows("friends", "friends", "nameText"); }
+            get { return Rows("friendsListTab", "friends", "nameText"); }
         }
 
         static string Status
@@ -201,7 +201,7 @@ namespace SolneVo.Tests
                 h.Web.State.History.Add(new HistoryEntry { Id = 901, Mid = 1, CompetitorMid = 4, Won = false, Prize = 0, Completed = now - 60 });
                 h.Web.State.FriendRequests.Add(new FriendRequestRecord { Id = 902, From = 4, To = 1, Created = now });
                 h.Do("press main SwitchTo notifications");
-                h.Expect(() => Rows("notifications", "mainMatchResults", "playerName") == "Player Three, Player Four");
+                h.Expect(() => Rows("parentCompletedMatches", "mainMatchResults", "playerName") == "Player Three, Player Four");
                 Assert.True(Obj("mainMatchResults0", "friendRequest").activeSelf);
 
                 h.Do("press mainMatchResults0 SendFriendRequest");
@@ -223,13 +223,14 @@ namespace SolneVo.Tests
             using (Harness h = new Harness())
             {
                 h.LogIn("player1", "pass1");
+                Engine.WebAnswersAtOnce = true;
                 ServerState s = h.Web.State;
                 s.FriendRequests.Add(new FriendRequestRecord { Id = 900, From = 3, To = 1, Created = s.Now });
                 s.FriendRequests.Add(new FriendRequestRecord { Id = 901, From = 4, To = 1, Created = s.Now });
                 s.FriendRequests.Add(new FriendRequestRecord { Id = 902, From = 1, To = 5, Created = s.Now });
                 h.Do("press main SwitchTo friends");
                 h.Do("press friends OpenSubMenu Requests");
-                h.Expect(() => Rows("friends", "requests", "playerName") == "Player Three, Player Four");
+                h.Expect(() => Rows("requeststab", "requests", "playerName") == "Player Three, Player Four");
                 Assert.True(Obj("requests0", "incoming0").activeSelf);
                 Assert.False(Obj("requests0", "outgoing0").activeSelf);
 
@@ -237,7 +238,7 @@ namespace SolneVo.Tests
                 h.Expect(() => Harness.Message == "Player Three is now your friend");
                 Assert.True(s.AreFriends(1, 3));
                 Assert.Null(s.FindFriendRequest(3, 1));
-                Assert.Equal("Player Four", Rows("friends", "requests", "playerName"));
+                Assert.Equal("Player Four", Rows("requeststab", "requests", "playerName"));
 
                 h.Do("press requests1 Decline");
                 h.Expect(() => Harness.Message == "Player Four Friend Request declined");
@@ -245,7 +246,7 @@ namespace SolneVo.Tests
                 Assert.Null(s.FindFriendRequest(4, 1));
 
                 h.Do("press friends ToggleFriendRequest Outgoing");
-                h.Expect(() => Rows("friends", "requests", "playerName") == "Player Five");
+                h.Expect(() => Rows("requeststab", "requests", "playerName") == "Player Five");
                 Assert.True(Obj("requests0", "outgoing0").activeSelf);
                 Assert.False(Obj("requests0", "incoming0").activeSelf);
                 h.Do("press requests0 Cancel");
@@ -255,7 +256,7 @@ namespace SolneVo.Tests
 
                 h.Do("press friends ToggleFriendRequest Incoming");
                 h.Expect(() => Status == "No Requests Found");
-                Assert.Equal(string.Empty, Rows("friends", "requests", "playerName"));
+                Assert.Equal(string.Empty, Rows("requeststab", "requests", "playerName"));
             }
         }
 

@@ -38,6 +38,7 @@ namespace SolneVo.Tests
                 h.Expect(Playing);
                 h.Do("press game Tap");
                 h.Expect(() => Harness.Menu("singlePlayerEnd").isActiveAndEnabled);
+                Assert.Contains("singlePlayerEnd/finalScore: Final score: " + Game.score.text.Split(' ')[1], h.Player.Screen());
                 Assert.Equal("1200 MP, 10 FP", Points(h, 1));
                 Assert.Empty(Web(h, s => s.Tournaments.ToList()));
 
@@ -137,6 +138,10 @@ namespace SolneVo.Tests
                 h.Expect(() => Harness.Placed("Score posted, Challenging player2") && Web(h, s => r.Status == 4));
                 Assert.Equal(1, r.WinnerMid);
                 Assert.Equal(new[] { "1 won against 2", "2 lost against 1" }, History(h));
+                // each push notice names its sender and goes to the other player
+                h.Expect(() => Web(h, s => s.Pushes.Count == 3));
+                Assert.Equal(new[] { "Player One sent you a challenge request to 2", "Player Two accepted your Practice match to 1", "Player One finished the Practice match to 2" },
+                    Web(h, s => s.Pushes.Select(p => p.Content + " to " + s.Devices.Single(d => p.Devices.Single() == d.Hwid).Mid).ToArray()));
             }
         }
 
@@ -204,6 +209,9 @@ namespace SolneVo.Tests
                 Assert.Equal(1, t.WinnerMid);
                 Assert.Equal(PlacedMenu.Instance.competitorScore.text, Web(h, s => t.Find(101).Score.ToString()));
                 Assert.Equal(new[] { "1 won against 101" }, History(h));
+                h.Expect(() => RealTimeTests.InLobby("1"));
+                h.Wait(1);
+                Assert.Null(Harness.Message);
             }
         }
 

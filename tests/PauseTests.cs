@@ -59,8 +59,8 @@ namespace SolneVo.Tests
                 SecondPlayer other = LogInBoth(h, "player2");
                 StartMatch(h, other);
                 h.Do("press game Tap");
-                other.Do("press game Tap");
-                other.Do("press game Tap");
+                // the one who stays has 1 point, what a forfeit posts for the quitter
+                other.Do("press SolneVo GameUpdate 1 false");
                 h.Expect(() => MultiplayerManager.PlayerScore > 0 && MultiplayerManager.CompetitorScore > 0);
                 h.Do("key Escape");
                 h.Expect(() => Paused("Are you sure you want to quit? You will lose this match"));

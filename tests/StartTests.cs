@@ -163,11 +163,19 @@ namespace SolneVo.Tests
 
                 h.Do("press register OnFacebookRegister");
                 h.Expect(() => Harness.Message == Thanks);
-                Member member = h.Web.State.Members.Single(m => m.FacebookToken != null);
+                Member member = h.Web.State.Members.Single(m => m.FacebookUser != null);
                 Assert.True(h.Web.State.AreFriends(1, member.Mid));
                 h.Do("press Alerts CloseGenericMessage");
                 h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(member.Mid, SDK_Manager.Instance.memberID);
+
+                // after a logout, a new Facebook sign-in on this device signs up the same member
+                h.Do("press extendedMenu Logout");
+                Facebook.Unity.FB.LogInWithReadPermissions(null, null);
+                h.Do("press login SwitchTo register");
+                h.Do("press register OnFacebookRegister");
+                h.Expect(() => Harness.Message == Thanks);
+                Assert.Same(member, h.Web.State.Members.Single(m => m.FacebookUser != null));
             }
         }
 
@@ -189,6 +197,13 @@ namespace SolneVo.Tests
                 h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(3, SDK_Manager.Instance.memberID);
                 Assert.Equal(sid, ObscuredPrefs.GetString("SessionID"));
+
+                // handed in while logged in: the new member is shown and is the one in the lobby
+                h.Expect(() => RealTimeTests.InLobby("3"));
+                h.Do("press SolneVo ReceiveSid " + h.Web.State.StartSession(h.Web.State.FindMember(4)).Sid);
+                h.Expect(() => RealTimeTests.InLobby("4") && !MultiplayerManager.Instance.IsOnline("3"));
+                Assert.True(On("main") && TopBarScript.Instance.gameObject.activeSelf && BottomBarScript.Instance.gameObject.activeSelf);
+                Assert.Equal(4, SDK_Manager.Instance.memberID);
             }
         }
 

@@ -1,8 +1,10 @@
 // Stands in for the Branch deep-link plugin (identity and short links): a small replacement written for
-// this project, with no network: links are built from their inputs at once.
+// this project, with no network: links are built from their inputs at once; the identity is kept in the data folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using UnityEngine;
 
 public delegate void BranchCallbackWithUrl(string url, string error);
 
@@ -22,20 +24,22 @@ public class BranchLinkProperties
 
 public static class Branch
 {
-    private static string identity;
+    // kept on the device, as Branch keeps it, until logout
+    private static string IdentityFile => Path.Combine(Application.persistentDataPath, "branch-identity");
 
     public static void setIdentity(string userId)
     {
-        identity = userId;
+        File.WriteAllText(IdentityFile, userId);
     }
 
     public static void logout()
     {
-        identity = null;
+        File.Delete(IdentityFile);
     }
 
     public static void getShortURL(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, BranchCallbackWithUrl callback)
     {
+        string identity = File.Exists(IdentityFile) ? File.ReadAllText(IdentityFile) : null;
         if (string.IsNullOrEmpty(identity))
         {
             callback?.Invoke(null, "Branch identity is not set");

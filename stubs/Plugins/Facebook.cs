@@ -68,7 +68,8 @@ namespace Facebook.Unity
             }
             byte[] id = SHA256.HashData(Encoding.UTF8.GetBytes("facebook:" + SystemInfo.deviceUniqueIdentifier));
             string userId = "10" + (BitConverter.ToUInt64(id, 0) % 10000000000000UL).ToString("D13");
-            AccessToken token = new AccessToken("EAA" + Convert.ToHexString(RandomNumberGenerator.GetBytes(48)), userId);
+            // a new token at each sign-in; it carries its user's id, so that a server can tell whose it is
+            AccessToken token = new AccessToken("EAA" + userId + "Z" + Convert.ToHexString(RandomNumberGenerator.GetBytes(40)), userId);
             AccessToken.CurrentAccessToken = token;
             IsLoggedIn = true;
             Dictionary<string, object> raw = new Dictionary<string, object>

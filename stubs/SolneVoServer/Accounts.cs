@@ -74,12 +74,14 @@ namespace SolneVoServer
             Member m;
             if (token.Length > 0)
             {
-                m = State.Members.FirstOrDefault(x => x.FacebookToken == token);
+                // whose token it is: the Facebook stand-in's tokens carry their user's id before a "Z"
+                string user = token.Split('Z')[0];
+                m = State.Members.FirstOrDefault(x => x.FacebookUser == user);
                 bool before = m != null;
                 if (m == null)
                 {
                     m = NewMember(null, null, null);
-                    m.FacebookToken = token;
+                    m.FacebookUser = user;
                     m.Username = "fb" + m.Mid;
                     m.Name = "Facebook Player " + m.Mid;
                     Referred(c, m);

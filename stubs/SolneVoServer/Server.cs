@@ -362,6 +362,7 @@ namespace SolneVoServer
                     notice.Devices.AddRange(devices.Select(d => d?.ToString()).Where(d => !string.IsNullOrEmpty(d)));
                 }
                 State.Pushes.Add(notice);
+                Console.WriteLine("push " + notice.Id + ": \"" + notice.Content + "\" to " + string.Join(", ", notice.Devices));
                 ids.Add(notice.Id);
             }
             return new JsonObject

@@ -24,7 +24,7 @@ namespace SolneVoServer
         public int Winnings;
         public bool EspLeader;
         public bool IsAi;
-        public string FacebookToken;
+        public string FacebookUser;
 
         public int Region => CountryCode == "US" ? 2 : 1;
 

@@ -115,12 +115,12 @@ namespace SolneVoServer
             }
         }
 
-        // The highest posted score wins; a shared top score is a tie, which refunds.
-        void Decide(Tournament t)
+        // The highest posted score wins, or the winner named; a shared top score is a tie, which refunds.
+        void Decide(Tournament t, Player winner = null)
         {
             List<Player> scored = t.Players.Where(p => p.Score.HasValue).ToList();
             int best = scored.Max(p => p.Score.Value);
-            List<Player> top = scored.Where(p => p.Score == best).ToList();
+            List<Player> top = winner != null ? new List<Player> { winner } : scored.Where(p => p.Score == best).ToList();
             if (top.Count == 1)
             {
                 t.Status = TournamentStatus.Decided;
@@ -276,7 +276,8 @@ namespace SolneVoServer
                 p.RewardPoints = e.RewardPoints;
                 Reward(e.Member, e.RewardPoints);
             }
-            Decide(t);
+            // only the winner posts this (a forfeit posts the quitter's score as 1): the caller wins
+            Decide(t, me);
             return Success();
         }
 

@@ -21,6 +21,8 @@ namespace UnityEngine
         public static string ProductName { get; set; } = "SolneVo";
         public static string Version { get; set; } = "1.0";
         public static event Action<string> Logged;
+        // each web answer arrives before its WWW's constructor returns, as on a very fast network
+        public static bool WebAnswersAtOnce { get; set; }
 
         internal static void Log(string message) => Logged?.Invoke(message);
         public static GameObject[] AllObjects() => objects.ToArray();
@@ -92,6 +94,7 @@ namespace UnityEngine
             Input.EndFrame();
             Time.Reset();
             AudioListener.volume = 1f;
+            WebAnswersAtOnce = false;
         }
     }
 

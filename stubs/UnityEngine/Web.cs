@@ -12,6 +12,7 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         const string Forbidden = "@&;:<>=?\"'/\\!#%+$,{}|^[]`";
+        readonly int frame = Time.frameCount;
         volatile bool done;
         byte[] data;
         string failure;
@@ -28,7 +29,11 @@ namespace UnityEngine
         {
             this.url = url;
             headers = new Dictionary<string, string>(headers ?? new Dictionary<string, string>());
-            Task.Run(() => Send(postData, headers));
+            Task sending = Task.Run(() => Send(postData, headers));
+            if (Engine.WebAnswersAtOnce)
+            {
+                sending.Wait();
+            }
         }
 
         internal WWW(string url, string text, string error)
@@ -84,7 +89,8 @@ namespace UnityEngine
         }
 
         public string url { get; }
-        public override bool keepWaiting => !done;
+        // as in Unity, a request is seen done in a later frame than the one that made it
+        public override bool keepWaiting => !done || Time.frameCount == frame;
         public string error => done ? failure : null;
         public byte[] bytes => done ? data ?? new byte[0] : new byte[0];
         public string text => done && data != null ? Encoding.UTF8.GetString(data) : "";
