@@ -169,13 +169,20 @@ namespace SolneVo.Tests
                 h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
                 Assert.Equal(member.Mid, SDK_Manager.Instance.memberID);
 
-                // after a logout, a new Facebook sign-in on this device signs up the same member
-                h.Do("press extendedMenu Logout");
-                Facebook.Unity.FB.LogInWithReadPermissions(null, null);
-                h.Do("press login SwitchTo register");
-                h.Do("press register OnFacebookRegister");
-                h.Expect(() => Harness.Message == Thanks);
-                Assert.Same(member, h.Web.State.Members.Single(m => m.FacebookUser != null));
+                // after a logout, each new Facebook sign-in on this device (FB may be signed in from another test's) signs up one member
+                int[] signedUp = new int[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    h.Do("press extendedMenu Logout");
+                    Facebook.Unity.FB.LogInWithReadPermissions(null, null);
+                    h.Do("press login SwitchTo register");
+                    h.Do("press register OnFacebookRegister");
+                    h.Expect(() => Harness.Message == Thanks);
+                    h.Do("press Alerts CloseGenericMessage");
+                    h.Expect(() => SDK_Manager.Instance.isLoggedIn && On("main"));
+                    signedUp[i] = SDK_Manager.Instance.memberID;
+                }
+                Assert.Equal(signedUp[0], signedUp[1]);
             }
         }
 
