@@ -60,7 +60,8 @@ namespace SolneVo.Tests
             Do("type username " + username);
             Do("type password " + password);
             Do("press login OnLogin");
-            Expect(() => SDK_Manager.Instance.isLoggedIn && Menu("main").gameObject.activeSelf);
+            // back once SmartFox's login is answered and the player is in the lobby, so that a match started next is not reset by it
+            Expect(() => SDK_Manager.Instance.isLoggedIn && Menu("main").gameObject.activeSelf && InLobby(SDK_Manager.Instance.memberID.ToString()));
         }
 
         public void Do(string command)
@@ -114,6 +115,13 @@ namespace SolneVo.Tests
             return PlacedMenu.Instance.isActiveAndEnabled && Showing(PlacedMenu.Instance.cash) && PlacedMenu.Instance.cash.text == cash;
         }
 
+        // Both are in the lobby room, where the other takes challenges (the player's room is a private field)
+        public static bool InLobby(string mid)
+        {
+            object room = typeof(MultiplayerManager).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MultiplayerManager.Instance);
+            return "The Lobby".Equals(room) && MultiplayerManager.Instance.IsOnline(mid);
+        }
+
         public static string Message
         {
             get { return Alerts.Instance.genericMessage.IsActive() ? Alerts.Instance.genericMessage.text : null; }
@@ -126,7 +134,8 @@ namespace SolneVo.Tests
             Other.Do("type username " + username);
             Other.Do("type password " + password);
             Other.Do("press login OnLogin");
-            Assert.True(Until(() => Other.Screen().StartsWith("menus: main")), Other.Screen());
+            // the player sees the other in the lobby
+            Assert.True(Until(() => Other.Screen().StartsWith("menus: main") && InLobby(Other.Sdk("memberID").ToString())), Other.Screen());
             return Other;
         }
 

@@ -209,7 +209,7 @@ namespace SolneVo.Tests
                 Assert.Equal(1, t.WinnerMid);
                 Assert.Equal(PlacedMenu.Instance.competitorScore.text, Web(h, s => t.Find(101).Score.ToString()));
                 Assert.Equal(new[] { "1 won against 101" }, History(h));
-                h.Expect(() => RealTimeTests.InLobby("1"));
+                h.Expect(() => Harness.InLobby("1"));
                 h.Wait(1);
                 Assert.Null(Harness.Message);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using SolneVo;
 using SolneVo.Example;
 using SolneVoServer;
@@ -23,16 +22,9 @@ namespace SolneVo.Tests
             return h.LogInOther(other, other.Replace("player", "pass"));
         }
 
-        // Both are in the lobby room, where the other takes challenges (the player's room is a private field)
-        internal static bool InLobby(string mid)
-        {
-            object room = typeof(MultiplayerManager).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MultiplayerManager.Instance);
-            return "The Lobby".Equals(room) && MultiplayerManager.Instance.IsOnline(mid);
-        }
-
         internal static void Challenge(Harness h, string mid, string name, int prize)
         {
-            h.Expect(() => InLobby(mid));
+            h.Expect(() => Harness.InLobby(mid));
             h.Do("press lobby ChallengeFriend " + mid + " \"" + name + "\" false");
             h.Do("press Alerts SelectOnlinePrize " + prize);
         }
@@ -104,7 +96,7 @@ namespace SolneVo.Tests
                 Member one = h.Web.State.FindMember(1), three = h.Web.State.FindMember(3);
                 Assert.Equal((1, 1, 1140, 26, 540, 10), (t.Prize, t.WinnerMid, one.MatchPoints, one.Winnings, three.MatchPoints, three.Winnings));
 
-                h.Expect(() => InLobby("3"));
+                h.Expect(() => Harness.InLobby("3"));
                 h.Do("press placed OnPlayAgain");
                 h.Do("press Alerts SelectOnlinePrize 1");
                 h.Expect(() => other.Screen().Contains("You received $1 Challenge Request by Player One"));

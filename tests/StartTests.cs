@@ -206,9 +206,9 @@ namespace SolneVo.Tests
                 Assert.Equal(sid, ObscuredPrefs.GetString("SessionID"));
 
                 // handed in while logged in: the new member is shown and is the one in the lobby
-                h.Expect(() => RealTimeTests.InLobby("3"));
+                h.Expect(() => Harness.InLobby("3"));
                 h.Do("press SolneVo ReceiveSid " + h.Web.State.StartSession(h.Web.State.FindMember(4)).Sid);
-                h.Expect(() => RealTimeTests.InLobby("4") && !MultiplayerManager.Instance.IsOnline("3"));
+                h.Expect(() => Harness.InLobby("4") && !MultiplayerManager.Instance.IsOnline("3"));
                 Assert.True(On("main") && TopBarScript.Instance.gameObject.activeSelf && BottomBarScript.Instance.gameObject.activeSelf);
                 Assert.Equal(4, SDK_Manager.Instance.memberID);
             }

@@ -39,17 +39,13 @@ public static class Branch
 
     public static void getShortURL(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, BranchCallbackWithUrl callback)
     {
+        // without an identity the link is credited to no one
         string identity = File.Exists(IdentityFile) ? File.ReadAllText(IdentityFile) : null;
-        if (string.IsNullOrEmpty(identity))
-        {
-            callback?.Invoke(null, "Branch identity is not set");
-            return;
-        }
         Dictionary<string, string> query = new Dictionary<string, string>
         {
             ["feature"] = linkProperties?.feature,
             ["channel"] = linkProperties?.channel,
-            ["referrer"] = identity
+            ["referrer"] = string.IsNullOrEmpty(identity) ? null : identity
         };
         foreach (KeyValuePair<string, string> pair in linkProperties?.controlParams ?? new Dictionary<string, string>())
         {
