@@ -115,7 +115,7 @@ namespace SolneVo.Tests
             return PlacedMenu.Instance.isActiveAndEnabled && Showing(PlacedMenu.Instance.cash) && PlacedMenu.Instance.cash.text == cash;
         }
 
-        // Both are in the lobby room, where the other takes challenges (the player's room is a private field)
+        // The player is in the lobby room and sees member mid online, itself or another (the player's room is a private field)
         public static bool InLobby(string mid)
         {
             object room = typeof(MultiplayerManager).GetField("currentRoom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MultiplayerManager.Instance);
