@@ -8,6 +8,7 @@
 //   show                             prints the screen
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -66,7 +67,7 @@ namespace SolneVo.Example
                     Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
                     return 1;
                 case "wait":
-                    return float.Parse(words[1]);
+                    return float.Parse(words[1], CultureInfo.InvariantCulture);
                 case "show":
                 case "":
                     return 0;
@@ -106,7 +107,7 @@ namespace SolneVo.Example
                 Type type = parameters[i].ParameterType;
                 values[i] = type == typeof(GameObject) ? Object(args[i], null)
                     : typeof(Component).IsAssignableFrom(type) ? Object(args[i], type).GetComponent(type)
-                    : Convert.ChangeType(args[i], type);
+                    : Convert.ChangeType(args[i], type, CultureInfo.InvariantCulture);
             }
             info.Invoke(component, values);
         }

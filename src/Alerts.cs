@@ -199,6 +199,7 @@ namespace SolneVo
 
         public static void GenericMessage(string msg, Action onOkay)
         {
+            Instance.onGenericMessageClose = null;
             Instance.genericMessage.text = msg;
             Instance.genericMessage.transform.parent.gameObject.SetActive(true);
 
@@ -569,7 +570,7 @@ namespace SolneVo
                     },
                     (mp, ep, rp, money) =>
                     {
-                        if (ep >= 0)
+                        if (ep > 0)
                         {
                             SDK_Manager.Instance.currentPrizeValue = 0;
                             requestReceivedMsg.transform.parent.gameObject.SetActive(false);
@@ -777,13 +778,13 @@ namespace SolneVo
             {
                 if (!string.IsNullOrEmpty(error))
                 {
-                    GenericMessage(error);
                     MyFriendCantReceiveOnlineChallenge();
+                    GenericMessage(error);
                 }
                 else if (!success)
                 {
-                    GenericMessage("Connection Error");
                     MyFriendCantReceiveOnlineChallenge();
+                    GenericMessage("Connection Error");
                 }
                 else if (occupied)
                 {

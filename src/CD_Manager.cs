@@ -126,85 +126,85 @@ namespace SolneVo{
 					_seed = value;
 				}
 			}
-			static int originalSeed;
+			static UnityEngine.Random.State originalState;
 			static int randomInt;
 			static float randomFloat;
 			static Vector2 randomVector2;
 			static Vector3 randomVector3;
 			static Quaternion randomRotation;
 			public static int Range(int min, int max){
-				originalSeed = UnityEngine.Random.seed;
+				originalState = UnityEngine.Random.state;
 				UnityEngine.Random.seed = _seed;
 				_seed++;
 				randomInt = UnityEngine.Random.Range (min, max);
-				UnityEngine.Random.seed = originalSeed;
+				UnityEngine.Random.state = originalState;
 				return randomInt;
 			}
 			public static float Range(float min, float max){
-				originalSeed = UnityEngine.Random.seed;
+				originalState = UnityEngine.Random.state;
 				UnityEngine.Random.seed = _seed;
 				_seed++;
 				randomFloat = UnityEngine.Random.Range (min, max);
-				UnityEngine.Random.seed = originalSeed;
+				UnityEngine.Random.state = originalState;
 				return randomFloat;
 			}
 			public static float value{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomFloat = UnityEngine.Random.value;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomFloat;
 				}
 			}
 			public static Vector2 insideUnitCircle{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomVector2 = UnityEngine.Random.insideUnitCircle;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomVector2;
 				}
 			}
 			public static Vector3 insideUnitSphere{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomVector3 = UnityEngine.Random.insideUnitSphere;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomVector3;
 				}
 			}
 			public static Vector3 onUnitSphere{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomVector3 = UnityEngine.Random.onUnitSphere;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomVector3;
 				}
 			}
 			public static Quaternion rotation{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomRotation = UnityEngine.Random.rotation;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomRotation;
 				}
 			}
 			public static Quaternion rotationUniform{
 				get{
-					originalSeed = UnityEngine.Random.seed;
+					originalState = UnityEngine.Random.state;
 					UnityEngine.Random.seed = _seed;
 					_seed++;
 					randomRotation = UnityEngine.Random.rotationUniform;
-					UnityEngine.Random.seed = originalSeed;
+					UnityEngine.Random.state = originalState;
 					return randomRotation;
 				}
 			}

@@ -54,7 +54,7 @@ namespace SolneVo
                 JsonData jData = JsonMapper.ToObject(req.text);
                 error = Game.GetValue(jData, "error", string.Empty);
                 if (string.IsNullOrEmpty(error)) {
-                    success = true;
+                    success = Game.GetValue(jData, "success", false);
                 }
             }
             if (onComplete != null) {

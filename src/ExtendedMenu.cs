@@ -113,7 +113,7 @@ namespace SolneVo
         {
             SDK_Manager.Instance.BranchGenerateUrl(delegate (string url)
             {
-                Application.OpenURL("mailto:?subject=Invitation to Play " + Application.productName + "&body=" + SDK_Manager.Instance.memberName + " is inviting you to play " + Application.productName + ". Download it now via this link " + url);
+                Application.OpenURL("mailto:?subject=Invitation to Play " + Application.productName + "&body=" + System.Uri.EscapeDataString(SDK_Manager.Instance.memberName + " is inviting you to play " + Application.productName + ". Download it now via this link " + url));
             });
         }
 
@@ -121,7 +121,7 @@ namespace SolneVo
         {
             SDK_Manager.Instance.BranchGenerateUrl(delegate (string url)
             {
-                Application.OpenURL("sms:?body=" + SDK_Manager.Instance.memberName + " is inviting you to play " + Application.productName + ". Download it now via this link " + url);
+                Application.OpenURL("sms:?body=" + System.Uri.EscapeDataString(SDK_Manager.Instance.memberName + " is inviting you to play " + Application.productName + ". Download it now via this link " + url));
             });
         }
 
@@ -203,7 +203,7 @@ namespace SolneVo
             {
                 var tweet_link = "http://twitter.com/intent/tweet";
                 var lang = "en";
-                Application.OpenURL(tweet_link + "?text=Try this cool game " + Application.productName + " " + url + "&amp;lang=" + WWW.EscapeURL(lang));
+                Application.OpenURL(tweet_link + "?text=" + System.Uri.EscapeDataString("Try this cool game " + Application.productName + " " + url) + "&lang=" + WWW.EscapeURL(lang));
             });
         }
 

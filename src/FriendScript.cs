@@ -89,6 +89,7 @@ namespace SolneVo
 
         public void SendFriendRequest()
         {
+            Friend friend = this.friend; // OnDisable clears the field before the answer may come
             SDK_Manager.Instance.GetComponent<SendFriendRequest>().Execute(friend.member_id, delegate (bool success, string error)
             {
                 if (!string.IsNullOrEmpty(error))

@@ -230,9 +230,10 @@ namespace SolneVo
 				_PlayerCheat = true;
 				if (!CompetitorMemberID.Equals(0))
 				{
-					if(IsConnected)
+					User competitor = IsConnected ? smartFox.UserManager.GetUserByName(CompetitorMemberID.ToString()) : null;
+					if(competitor != null)
 					{
-						smartFox.Send(new PrivateMessageRequest("I cheat", smartFox.UserManager.GetUserByName(CompetitorMemberID.ToString()).Id));
+						smartFox.Send(new PrivateMessageRequest("I cheat", competitor.Id));
 					}
 				}
 				Alerts.GenericMessage("Speed Hack detected!"); 
@@ -635,6 +636,13 @@ namespace SolneVo
 			canAcceptChallenge = false;
 			//Build a new object to notify the recipient of the challenge
 			invitee = smartFox.UserManager.GetUserByName(mid);
+			if (invitee == null)
+			{
+				ResetFlags();
+				Alerts.Instance.CloseAnyPopup();
+				Alerts.Instance.competitorNoLongerAvailable.SetActive(true);
+				return;
+			}
 			sentInvitation = new SFSObject();
 			sentInvitation.PutInt("prize", SDK_Manager.Instance.currentPrizeValue);
 			sentInvitation.PutUtfString("inviter", SDK_Manager.Instance.memberID.ToString());
@@ -769,7 +777,11 @@ namespace SolneVo
 		{
 			if (!String.IsNullOrEmpty(Alerts.Instance.selectedOnlineFriendMid))
 			{
-				smartFox.Send(new PrivateMessageRequest("Cancel Challenge", (smartFox.UserManager.GetUserByName(Alerts.Instance.selectedOnlineFriendMid)).Id));
+				User friend = smartFox.UserManager.GetUserByName(Alerts.Instance.selectedOnlineFriendMid);
+				if (friend != null)
+				{
+					smartFox.Send(new PrivateMessageRequest("Cancel Challenge", friend.Id));
+				}
 			}
 			else
 			{

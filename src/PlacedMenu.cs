@@ -368,17 +368,20 @@ namespace SolneVo
 					if (MultiplayerManager.PlayerScore > MultiplayerManager.CompetitorScore)
 						PlayerWon ();
 					else if (MultiplayerManager.PlayerScore < MultiplayerManager.CompetitorScore)
+					{
 						CompetitorWon ();
-					
-					if (SDK_Manager.Instance.currentPrizeValue > 0)
-					{
-						rewardPoints.text = "Reward Points: " + SDK_Manager.Instance.currentPrizeValue * 50;
-						SDK_Manager.Instance.rewardPoints += SDK_Manager.Instance.currentPrizeValue * 50;
-					}
-					else
-					{
-						rewardPoints.text = "Reward Points: 1";
-						SDK_Manager.Instance.rewardPoints++;
+						
+						// the winner's reward points are added in PlayerWon
+						if (SDK_Manager.Instance.currentPrizeValue > 0)
+						{
+							rewardPoints.text = "Reward Points: " + SDK_Manager.Instance.currentPrizeValue * 50;
+							SDK_Manager.Instance.rewardPoints += SDK_Manager.Instance.currentPrizeValue * 50;
+						}
+						else
+						{
+							rewardPoints.text = "Reward Points: 1";
+							SDK_Manager.Instance.rewardPoints++;
+						}
 					}
 				}
 			}

@@ -14,6 +14,7 @@ namespace SolneVo
 
         public Text notification;
         public float notificationSeconds = 3f;
+        int shownNotices; // only the newest notice hides the panel
 
         void Awake()
         {
@@ -53,6 +54,7 @@ namespace SolneVo
             WWW req = new WWW(settings.pushServer, Encoding.UTF8.GetBytes(Json.Serialize(body)), headers);
             yield return req;
             SDK_Manager.Debug("push result: " + (string.IsNullOrEmpty(req.error) ? req.text : req.error));
+            req.Dispose();
         }
 
         /// <summary>
@@ -65,6 +67,7 @@ namespace SolneVo
 
         IEnumerator InGameNotificationRoutine(string message, Action onShown)
         {
+            int notice = ++shownNotices;
             notification.text = message;
             notification.transform.parent.gameObject.SetActive(true);
             yield return new WaitForEndOfFrame();
@@ -73,7 +76,10 @@ namespace SolneVo
                 onShown();
             }
             yield return new WaitForSeconds(notificationSeconds);
-            notification.transform.parent.gameObject.SetActive(false);
+            if (notice == shownNotices)
+            {
+                notification.transform.parent.gameObject.SetActive(false);
+            }
         }
     }
 }

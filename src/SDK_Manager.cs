@@ -356,6 +356,7 @@ namespace SolneVo
                 Texture2D texture = req.texture;
                 onComplete(Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
             }
+            req.Dispose();
         }
 
         public void PrepareAd(GameObject button)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -82,9 +83,9 @@ namespace SolneVo.Tests
                 h.Do("press extendedMenu Facebook");
                 string link = "https://solnevo.app.link/invite%2F1?feature=invite&channel=share&referrer=1";
                 string invite = "Player One is inviting you to play SolneVo. Download it now via this link " + link;
-                Assert.Contains(h.Logs, l => l.StartsWith("Application.OpenURL: mailto:?subject=Invitation to Play SolneVo&body=") && l.EndsWith(invite));
-                Assert.Contains(h.Logs, l => l == "Application.OpenURL: sms:?body=" + invite);
-                Assert.Contains(h.Logs, l => l.StartsWith("Application.OpenURL: http://twitter.com/intent/tweet?text=Try this cool game SolneVo " + link));
+                Assert.Contains(h.Logs, l => l == "Application.OpenURL: mailto:?subject=Invitation to Play SolneVo&body=" + Uri.EscapeDataString(invite));
+                Assert.Contains(h.Logs, l => l == "Application.OpenURL: sms:?body=" + Uri.EscapeDataString(invite));
+                Assert.Contains(h.Logs, l => l == "Application.OpenURL: http://twitter.com/intent/tweet?text=" + Uri.EscapeDataString("Try this cool game SolneVo " + link) + "&lang=en");
                 Assert.True(FB.IsInitialized && FB.IsLoggedIn);
                 Assert.Null(Harness.Message);
             }

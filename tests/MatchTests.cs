@@ -216,7 +216,7 @@ namespace SolneVo.Tests
         }
 
         [Fact]
-        public void AiMatchLostPostsNothingAndABusyAiIsNotOfferedOrCannotBeReached()
+        public void AiMatchLostPostsNothingABusyAiCannotBeReachedAndItsPracticeCounterNeedsAFreePoint()
         {
             using (Harness h = new Harness())
             {
@@ -243,6 +243,21 @@ namespace SolneVo.Tests
                 }
                 h.Expect(() => Alerts.Instance.cantSendRequestMsg.IsActive());
                 Assert.Equal("Boris can't receive challenges now, try again later", Alerts.Instance.cantSendRequestMsg.text);
+                Assert.Equal(2, Web(h, s => s.Tournaments.Count));
+
+                // an AI answers a money challenge with a practice one, which takes a Free Point
+                lock (h.Web.State)
+                {
+                    h.Web.State.FindMember(1).FreePlayPoints = 0;
+                }
+                h.Expect(() => h.Player.Screen().Contains("aiPlayerRows0/nameText: Chen"));
+                h.Do("press aiPlayerRows0 Challenge");
+                h.Do("press Alerts SelectOnlinePrize 1");
+                h.Expect(() => Alerts.Instance.requestReceivedMsg.IsActive());
+                h.Do("press Alerts AcceptOnlineChallenge");
+                h.Expect(() => h.Player.Screen().Contains("needMoreFreePoints: You're out Free Points"));
+                h.Wait(1);
+                Assert.False(Game.isActiveAndEnabled);
                 Assert.Equal(2, Web(h, s => s.Tournaments.Count));
             }
         }
@@ -317,11 +332,13 @@ namespace SolneVo.Tests
         public void SeededRandomRepeatsForTheSameSeedAndLeavesUnitysRandomAlone()
         {
             UnityEngine.Random.seed = 7;
-            float unity = UnityEngine.Random.value;
+            float[] unity = { UnityEngine.Random.value, UnityEngine.Random.value };
             UnityEngine.Random.seed = 7;
+            Assert.Equal(unity[0], UnityEngine.Random.value);
             CD_Manager.Random.seed = 1234;
             int[] first = Enumerable.Range(0, 5).Select(i => CD_Manager.Random.Range(0, 1000)).ToArray();
-            Assert.Equal(unity, UnityEngine.Random.value);
+            // Unity's sequence goes on where it was, not from a seed made of part of its state
+            Assert.Equal(unity[1], UnityEngine.Random.value);
             CD_Manager.Random.seed = 1234;
             Assert.Equal(first, Enumerable.Range(0, 5).Select(i => CD_Manager.Random.Range(0, 1000)).ToArray());
             Assert.True(first.Distinct().Count() > 1);

@@ -123,18 +123,36 @@ namespace UnityEngine
         }
     }
 
+    // As in Unity, the state is larger than a seed: setting seed starts the generator over from that number,
+    // reading it gives only a part of the state; state gets and sets all of it.
     public static class Random
     {
-        public static int seed { get; set; } = Environment.TickCount;
+        public struct State
+        {
+            internal ulong bits;
+        }
+
+        public static State state { get; set; }
+
+        public static int seed
+        {
+            get { return (int)(uint)state.bits; }
+            set { state = new State { bits = (ulong)((uint)value * 2654435761u + 1) << 32 | (uint)value }; }
+        }
+
+        static Random()
+        {
+            seed = Environment.TickCount;
+        }
 
         static uint Next()
         {
-            uint x = seed == 0 ? 0x9E3779B9 : (uint)seed;
+            ulong x = state.bits;
             x ^= x << 13;
-            x ^= x >> 17;
-            x ^= x << 5;
-            seed = (int)x;
-            return x;
+            x ^= x >> 7;
+            x ^= x << 17;
+            state = new State { bits = x };
+            return (uint)(x >> 32);
         }
 
         public static float value => (float)(Next() / (double)uint.MaxValue);
