@@ -90,7 +90,7 @@ namespace SolneVo
         {
             foreach (GameObject go in region2Objects)
             {
-                go.SetActive(SDK_Manager.Instance.region == 2);
+                go.SetActive(SDK_Manager.Instance.region == NetworkRegion.US);
             }
         }
 

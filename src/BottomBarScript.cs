@@ -34,7 +34,7 @@ namespace SolneVo{
 			freePoints.text = SDK_Manager.Instance.freePoints.ToString();
 			rewardPoints.text = SDK_Manager.Instance.rewardPoints.ToString();
 			memberName.text = SDK_Manager.Instance.memberName.ToString();
-			if (SDK_Manager.Instance.region == 2) {
+			if (SDK_Manager.Instance.region == NetworkRegion.US) {
 				matchPoints.text = SDK_Manager.Instance.matchPoints.ToString();
 				cash.text = "$" + SDK_Manager.Instance.cash;
 			}

@@ -343,7 +343,7 @@ namespace SolneVo
             }
             else
             {
-                if (SDK_Manager.Instance.region == 2)
+                if (SDK_Manager.Instance.region == NetworkRegion.US)
                 {
                     Alerts.Instance.selectPrizeOffline.SetActive(true);
                 }
@@ -360,7 +360,7 @@ namespace SolneVo
             MenuManager.Instance.SwitchTo(this);
             if (!string.IsNullOrEmpty(gameName))
             {
-                if (SDK_Manager.Instance.region == 2)
+                if (SDK_Manager.Instance.region == NetworkRegion.US)
                 {
                     Alerts.Instance.selectPrizeOffline.SetActive(true);
                 }

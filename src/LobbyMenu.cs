@@ -124,7 +124,7 @@ namespace SolneVo
 
         void SelectPrize()
         {
-            if (SDK_Manager.Instance.region == 2)
+            if (SDK_Manager.Instance.region == NetworkRegion.US)
             {
                 Alerts.Instance.selectPrize.SetActive(true);
             }

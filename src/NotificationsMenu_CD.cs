@@ -160,7 +160,7 @@ namespace SolneVo
             {
                 if (string.IsNullOrEmpty(request.winnerUsername))
                 {
-                    if (SDK_Manager.Instance.region == 2)
+                    if (SDK_Manager.Instance.region == NetworkRegion.US)
                         challengeRequests.Add(request);
                     else
                     {
