@@ -917,7 +917,7 @@ namespace SolneVo
 		{
 			if (!gameStarted)
 			{
-				_BalanceBeforeMatch = (int)SDK_Manager.Instance.matchPoints;
+				_BalanceBeforeMatch = SDK_Manager.Instance.matchPoints;
 				
 				canAcceptChallenge = false;
 				SDK_Manager.Instance.loading.SetActive(true);
@@ -954,7 +954,7 @@ namespace SolneVo
 			SDK_Manager.Debug("Loading Game Scene, get matched later mode");
 			SDK_Manager.Instance.loading.SetActive(false);
 			UnityEngine.Random.seed = Seed;
-			_BalanceBeforeMatch = (int)SDK_Manager.Instance.matchPoints;
+			_BalanceBeforeMatch = SDK_Manager.Instance.matchPoints;
 			_PlayerScore = 0;
 			gameStarted = true;
 			canAcceptChallenge = false;
@@ -972,8 +972,8 @@ namespace SolneVo
 		private void LoadGameScene(Room room)
 		{
 			SDK_Manager.Debug("Loading Game Scene, room name = " + room.Name);
-			_BalanceBeforeMatch = (int)SDK_Manager.Instance.matchPoints;
-			UnityEngine.Random.seed = ((UserVariable)room.GetVariable("seed")).GetIntValue();
+			_BalanceBeforeMatch = SDK_Manager.Instance.matchPoints;
+			UnityEngine.Random.seed = room.GetVariable("seed").GetIntValue();
 			_Seed = UnityEngine.Random.seed;
 			CD_Manager.Random.seed = _Seed;
 			if (!gameStarted)
@@ -1003,7 +1003,7 @@ namespace SolneVo
 							});
 						}
 					}
-					if (((UserVariable)room.GetVariable("owner")).GetIntValue().Equals(SDK_Manager.Instance.memberID))
+					if (room.GetVariable("owner").GetIntValue().Equals(SDK_Manager.Instance.memberID))
 					{
 						_PlayerIsCreator = true;
 						SDK_Manager.Instance.GetComponent<ChallengeTournamentInitializeCompetitors>().Execute(SDK_Manager.Instance.currentPrizeValue, new int[] { _CompetitorMemberID }, delegate (bool success, string tournamentID, string error) {
@@ -2167,7 +2167,7 @@ namespace SolneVo
 								{
 									solneVoGame.GetCustomUpdate((Dictionary<string, object>)Json.Deserialize(competitorData.GetUtfString("updates")));
 								}
-								competitorStaus = (MatchResultStatus)(int)(Enum.Parse(typeof(MatchResultStatus), competitorData.GetUtfString("matchStatus")));
+								competitorStaus = (MatchResultStatus)Enum.Parse(typeof(MatchResultStatus), competitorData.GetUtfString("matchStatus"));
 								switch (competitorStaus)
 								{
 									case MatchResultStatus.StillPlaying:
