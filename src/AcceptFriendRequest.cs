@@ -28,10 +28,10 @@ namespace SolneVo
     public class AcceptFriendRequest : MonoBehaviour {
 
         public void Execute(string friendID, System.Action<bool, string> onComplete) {
-            StartCoroutine(GetFriendsRoutine(friendID, onComplete));
+            StartCoroutine(Coexecute(friendID, onComplete));
         }
 
-        IEnumerator GetFriendsRoutine(string friendID, System.Action<bool, string> onComplete) {
+        IEnumerator Coexecute(string friendID, System.Action<bool, string> onComplete) {
             bool result = false;
             string error = string.Empty;
 

@@ -222,9 +222,9 @@ namespace SolneVo
             solneVoGame = MenuManager.Instance.game as ISolneVoGame;
 
 			// Create ping user variable request
-			List<UserVariable> RoomVariables = new List<UserVariable>();
-			RoomVariables.Add(new SFSUserVariable("ping", 0));
-			ping = new SetUserVariablesRequest(RoomVariables);
+			List<UserVariable> userVars = new List<UserVariable>();
+			userVars.Add(new SFSUserVariable("ping", 0));
+			ping = new SetUserVariablesRequest(userVars);
 			SpeedHackDetector.StartDetection(() => 
 			{ 
 				_PlayerCheat = true;
@@ -1128,9 +1128,9 @@ namespace SolneVo
 												}
 												bool friendCameOnline = false;
 												bool nonFriendCameOnline = false;
-												foreach (Friend item2 in nonChampionsInLobby)
+												foreach (Friend e in nonChampionsInLobby)
 												{
-													item = item2;
+													item = e;
 													if (item.is_friend == "1")
 													{
 														lobbyFields.temp = lobbyFields.friends.Find(delegate (Friend a)
@@ -1820,12 +1820,12 @@ namespace SolneVo
 					case "reset":
 						break;
 					case "aiPlayer":
-						ISFSObject temp = usr.GetVariable("aiPlayer").GetSFSObjectValue();
+						ISFSObject aiPlayerData = usr.GetVariable("aiPlayer").GetSFSObjectValue();
 						Friend aiPlayer = LobbyMenu.Instance.aiPlayers.Find(delegate (Friend a)
 						{
-							return a.member_id.Equals(temp.GetUtfString("mid"));
+							return a.member_id.Equals(aiPlayerData.GetUtfString("mid"));
 						});
-						int aiPlayerServerTime = temp.GetInt("time");
+						int aiPlayerServerTime = aiPlayerData.GetInt("time");
 						if(aiPlayer != null)
 						{
 							if(aiPlayer != Alerts.Instance.selectedAiPlayer)
@@ -2058,18 +2058,18 @@ namespace SolneVo
 						}
 						else
 						{
-							ISFSObject data2 = (ISFSObject)evt.Params["data"];
+							ISFSObject invitation = (ISFSObject)evt.Params["data"];
 							switch (SDK_Manager.Instance.region)
 							{
 								case 1:
-									if (data2.GetInt("prize") > 0)
+									if (invitation.GetInt("prize") > 0)
 									{
 										smartFox.Send(new PrivateMessageRequest("region1", sender.Id));
 									}
 									else
 									{
 										canAcceptChallenge = false;
-										receivedInvitation = data2;
+										receivedInvitation = invitation;
 										inviter = sender;
 										SDK_Manager.Instance.currentPrizeValue = receivedInvitation.GetInt("prize");
 										if (MenuManager.Instance.gameSelection)
@@ -2081,7 +2081,7 @@ namespace SolneVo
 									break;
 								case 2:
 									canAcceptChallenge = false;
-									receivedInvitation = data2;
+									receivedInvitation = invitation;
 									inviter = sender;
 									SDK_Manager.Instance.currentPrizeValue = receivedInvitation.GetInt("prize");
 									if (MenuManager.Instance.gameSelection)

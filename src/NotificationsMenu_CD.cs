@@ -214,7 +214,7 @@ namespace SolneVo
             UpdateNotificationsCount();
         }
 
-        public void GotPendingSmartMatches(PendingSmartChallenge[] array, bool next, string error)
+        public void GotPendingSmartMatches(PendingSmartChallenge[] matches, bool next, string error)
         {
             if (!string.IsNullOrEmpty(error))
             {
@@ -224,13 +224,13 @@ namespace SolneVo
             }
 
             pendingSmartMatches.Clear();
-            pendingSmartMatches.AddRange(array);
+            pendingSmartMatches.AddRange(matches);
 
             if (pendingSmartMatches.Count > 0)
             {
                 parentPendingSmartMatches.SetActive(true);
-                for (int i = 0; i < mainPendingSmartMatches.Length && i < array.Length; i++)
-                    mainPendingSmartMatches[i].Init(array[i]);
+                for (int i = 0; i < mainPendingSmartMatches.Length && i < matches.Length; i++)
+                    mainPendingSmartMatches[i].Init(matches[i]);
             }
 
             UpdateNotificationsCount();
@@ -249,14 +249,14 @@ namespace SolneVo
         {
             challengeRequests.Remove(btn.challengeRequest);
 
-            bool isMainButton = true;
+            bool isExpandedButton = true;
             for (int i = 0; i < mainChallengeRequests.Length; i++)
             {
                 if (mainChallengeRequests[i] == btn)
-                    isMainButton = false;
+                    isExpandedButton = false;
             }
 
-            if (isMainButton)
+            if (isExpandedButton)
                 Destroy(btn.gameObject);
             else
                 btn.gameObject.SetActive(false);
@@ -270,14 +270,14 @@ namespace SolneVo
             {
                 friendRequests.Remove(btn.request);
 
-                bool isMainButton = true;
+                bool isExpandedButton = true;
                 for (int i = 0; i < mainFriendRequests.Length; i++)
                 {
                     if (mainFriendRequests[i] == btn)
-                        isMainButton = false;
+                        isExpandedButton = false;
                 }
 
-                if (isMainButton)
+                if (isExpandedButton)
                     Destroy(btn.gameObject);
                 else
                     btn.gameObject.SetActive(false);
@@ -292,14 +292,14 @@ namespace SolneVo
             {
                 pendingSmartMatches.Remove(btn.smartChallenge);
 
-                bool isMainButton = true;
+                bool isExpandedButton = true;
                 for (int i = 0; i < mainPendingSmartMatches.Length; i++)
                 {
                     if (mainPendingSmartMatches[i] == btn)
-                        isMainButton = false;
+                        isExpandedButton = false;
                 }
 
-                if (isMainButton)
+                if (isExpandedButton)
                     Destroy(btn.gameObject);
                 else
                     btn.gameObject.SetActive(false);

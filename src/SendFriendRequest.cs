@@ -9,10 +9,10 @@ namespace SolneVo
     {
         public void Execute(string friendID, System.Action<bool, string> onComplete)
         {
-            StartCoroutine(GetFriendsRoutine(friendID, onComplete));
+            StartCoroutine(Coexecute(friendID, onComplete));
         }
 
-        IEnumerator GetFriendsRoutine(string friendID, System.Action<bool, string> onComplete)
+        IEnumerator Coexecute(string friendID, System.Action<bool, string> onComplete)
         {
             bool result = false;
             string error = string.Empty;

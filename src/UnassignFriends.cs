@@ -9,10 +9,10 @@ namespace SolneVo
     {
         public void Execute(string friendMid, System.Action<bool, string> onComplete)
         {
-            StartCoroutine(GetFriendsRoutine(friendMid, onComplete));
+            StartCoroutine(Coexecute(friendMid, onComplete));
         }
 
-        IEnumerator GetFriendsRoutine(string friendMid, System.Action<bool, string> onComplete)
+        IEnumerator Coexecute(string friendMid, System.Action<bool, string> onComplete)
         {
             bool success = false;
             string error = string.Empty;
