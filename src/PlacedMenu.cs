@@ -544,8 +544,6 @@ namespace SolneVo
 			SDK_Manager.Instance.ShowAd ();
 			adButton.SetActive (false);
 		}
-
-		static Action<bool, int, string> my;
 	}
 
 	public class PlayerRankPrefab : MonoBehaviour 
