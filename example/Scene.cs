@@ -91,9 +91,9 @@ namespace SolneVo.Example
             Type[] api = typeof(Login).Assembly.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && t.GetMethod("Execute") != null).ToArray();
             GameObject solneVo = Add("SolneVo", null, sdk.Concat(api).ToArray());
 
-            foreach (GameObject scene in named.Values.ToArray())
+            foreach (GameObject go in named.Values.ToArray())
             {
-                FillComponents(scene);
+                FillComponents(go);
             }
 
             SolneVoSettings settings = solneVo.GetComponent<SolneVoSettings>();
